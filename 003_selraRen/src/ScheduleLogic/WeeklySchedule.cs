@@ -1,0 +1,60 @@
+using System;
+
+
+namespace ScheduleLogic
+{
+	public class WeeklySchedule : ISchedule
+	{
+		public readonly static TimeSpan LengthOfWeek = new TimeSpan(7, 0, 0, 0);
+
+		public EventsTable Values { get; } = new EventsTable(ScheduleValue.weekLength);
+
+		string ISchedule.Name => "Weekly";
+		Byte ISchedule.Priority => ScheduleValue.DefaultPriority;
+
+		public bool NearestRelevantDay(DateTime since, out DateTime nearestOccurence)
+		{
+			nearestOccurence = since.Date;
+			return Values.Count > 0;
+		}
+
+		bool ISchedule.ApplyRawData(RawIScheduleData compressed) => Values.Set(compressed.eventsTimes, compressed.eventsValues);
+
+		RawIScheduleData ISchedule.ExtractRawData()
+		{
+			Values.Get(out var eventsTimes, out var eventsValues);
+			return new RawIScheduleData(typeof(WeeklySchedule).ToString(), eventsTimes, eventsValues, null, "Regular Week");
+		}
+
+		ScheduleValue ISchedule.Calculate(DateTime now)
+		{
+			// Only the week start uses local time; now itself is subtracted as passed in.
+			var weekStart = StartOfTheWeek(Dependencies.LocalTime(now));
+			var secondsSinceWeekStart = now - weekStart;
+
+			// This corrects a local time shift that can push the elapsed time past one full week.
+			if (secondsSinceWeekStart >= ScheduleValue.weekLength)
+				secondsSinceWeekStart -= ScheduleValue.weekLength;
+
+			if (!Values.ValuesForTime(secondsSinceWeekStart,
+				out var actualValue,
+				out var durationOfActualValue,
+				out var nextValue))
+				return ScheduleValue.Empty;
+
+			// A negative duration means the next change wraps into next week.
+			if (durationOfActualValue < TimeSpan.Zero)
+				durationOfActualValue += ScheduleValue.weekLength;
+			var nextChangeTime = now + durationOfActualValue;
+
+			return new ScheduleValue(actualValue, nextChangeTime, nextValue);
+		}
+
+		public static DateTime StartOfTheWeek(DateTime someTime)
+		{
+			// Monday is the first day of the week: Sunday gives 6 and Monday gives 0.
+			var days = (7 + ((int)someTime.DayOfWeek - 1)) % 7;
+			return someTime.AddDays(-days).Date;
+		}
+	}
+}

@@ -1,0 +1,10 @@
+namespace selraRen.Model
+{
+    public enum NeeValueType
+    {
+        Bit,
+        Number,
+        Text,
+        Void
+    }
+}
