@@ -59,6 +59,12 @@ namespace Framework.Serialization {
 		UpdateAttributesRequest = 26,
 		/// <summary> Indicates a device is requesting to move an object </summary>
 		MoveRequest = 27,
+		/// <summary> Indicates a device is requesting the entries of a server-side log </summary>
+		GetLogRequest = 28,
+		/// <summary> Indicates a device is requesting to invoke an action of an object </summary>
+		InvokeRequest = 29,
+		/// <summary> Indicates a device is requesting to unlink an object </summary>
+		Unlink = 30,
 		#endregion
 
 		#region Schemas
@@ -73,6 +79,9 @@ namespace Framework.Serialization {
 
 		/// <summary> Indicates the beginning of an Extension Schema </summary>
 		ExtensionSchema = 47,
+
+		/// <summary> Indicates the beginning of a Library Schema </summary>
+		LibrarySchema = 48,
 		#endregion
 
 		#region Data
@@ -164,6 +173,9 @@ namespace Framework.Serialization {
 
 		/// <summary> Describes the updated object attributes </summary>
 		UpdateAttributesData = 93,
+
+		/// <summary> Contains an action call: object id, action name and value </summary>
+		Method = 94,
 		#endregion
 
 		#region CommonStructures
@@ -200,6 +212,9 @@ namespace Framework.Serialization {
 
 		/// <summary> Mark beginning of a serialized TrendClear request. </summary>
 		TrendClearData = 209,
+
+		/// <summary> Mark beginning of a serialized Untag request. </summary>
+		Untag = 210,
 		#endregion
 
 		/// <summary>

@@ -28,52 +28,52 @@ namespace selraRen.Communication
     /// Server.Transform does not use it.
     /// </summary>
     public static readonly Endpoint
-      Authorize = new Endpoint(Method.Post, DataMarker.Authorize, "Authorize", Timeout.Long),
-      Connect = new Endpoint(Method.Post, DataMarker.Connect, "Connect"),
+      Authorize = new Endpoint(Method.Post, DataMarker.AuthorizationRequest, "Authorize", Timeout.Long),
+      Connect = new Endpoint(Method.Post, DataMarker.ConnectRequest, "Connect"),
 
       Logs = new Endpoint(Method.Post, DataMarker.GetLogRequest, "Logs"),
-      Poll = new Endpoint(Method.Post, DataMarker.GetSubscriptions, "Poll"),
+      Poll = new Endpoint(Method.Post, DataMarker.PollRequest, "Poll"),
 
-      Schema = new Endpoint(Method.Post, DataMarker.GetSchema, "Schema"),
+      Schema = new Endpoint(Method.Post, DataMarker.DeviceSchemaRequest, "Schema"),
       Subscribe = new Endpoint(Method.Post, DataMarker.SubscribeRequest, "Subscribe"),
       Unsubscribe = new Endpoint(Method.Post, DataMarker.UnsubscribeRequest, "Unsubscribe"),
 
       Invoke = new Endpoint(Method.Post, DataMarker.InvokeRequest, "Invoke"),
 
-      Add = new Endpoint(Method.Post, DataMarker.AddCompound, "FB/Add", Timeout.Medium),
-      AddPtfLog = new Endpoint(Method.Post, DataMarker.AddPtfLog, "PTFLog/Add", Timeout.Medium),
-      Link = new Endpoint(Method.Post, DataMarker.Link, "FB/Link"),
+      Add = new Endpoint(Method.Post, DataMarker.AddRequest, "FB/Add", Timeout.Medium),
+      AddPtfLog = new Endpoint(Method.Post, DataMarker.LogRequest, "PTFLog/Add", Timeout.Medium),
+      Link = new Endpoint(Method.Post, DataMarker.LinkRequest, "FB/Link"),
       Remove = new Endpoint(Method.Post, DataMarker.Unlink, "FB/Remove"),
-      Rename = new Endpoint(Method.Post, DataMarker.Rename, "FB/Rename"),
-      Reorder = new Endpoint(Method.Post, DataMarker.Reorder, "FB/Reorder"),
-      Move = new Endpoint(Method.Post, DataMarker.Move, "FB/Move"),
-      Tree = new Endpoint(Method.Post, DataMarker.Tree, "FB/Tree"),
+      Rename = new Endpoint(Method.Post, DataMarker.RenameRequest, "FB/Rename"),
+      Reorder = new Endpoint(Method.Post, DataMarker.ReorderRequest, "FB/Reorder"),
+      Move = new Endpoint(Method.Post, DataMarker.MoveRequest, "FB/Move"),
+      Tree = new Endpoint(Method.Post, DataMarker.TreeRequest, "FB/Tree"),
 
       Unlink = new Endpoint(Method.Post, DataMarker.Unlink, "Links/Remove", Timeout.Medium),
       Write = new Endpoint(Method.Post, DataMarker.WriteRequest, "Slots/Write"),
 
-      Extend = new Endpoint(Method.Post, DataMarker.Extend, "Extension/Add"),
-      Shrink = new Endpoint(Method.Post, DataMarker.Shrink, "Extension/Remove"),
+      Extend = new Endpoint(Method.Post, DataMarker.AddExtensionRequest, "Extension/Add"),
+      Shrink = new Endpoint(Method.Post, DataMarker.DeleteExtensionRequest, "Extension/Remove"),
 
-      Libraries = new Endpoint(Method.Post, DataMarker.Libraries, "Libraries"),
+      Libraries = new Endpoint(Method.Post, DataMarker.DeviceLibrariesRequest, "Libraries"),
 
-      FileDelete  = new Endpoint(theMethod: Method.Post, withMarker: DataMarker.FileDelete, withId: "File/Delete", timeoutMilliseconds: Timeout.Default, isResponseBodyExpected: false, acceptedResponseData: DataMarker.Exception),
-      FileGet     = new Endpoint(theMethod: Method.Post, withMarker: DataMarker.FileGet, withId: "File/Get", timeoutMilliseconds: Timeout.Default, isResponseBodyExpected: true, acceptedResponseData: DataMarker.Exception),
-      FilePut     = new Endpoint(theMethod: Method.Post, withMarker: DataMarker.FilePut, withId: "File/Put", timeoutMilliseconds: Timeout.Default, isResponseBodyExpected: false, acceptedResponseData: DataMarker.Exception),
-      Folder      = new Endpoint(theMethod: Method.Post, withMarker: DataMarker.Folder, withId: "Folder/Folder", timeoutMilliseconds: Timeout.Medium, isResponseBodyExpected: true, acceptedResponseData: DataMarker.Exception),
-      FolderDelete = new Endpoint(theMethod: Method.Post, withMarker: DataMarker.FolderDelete, withId: "Folder/Delete", timeoutMilliseconds: Timeout.Default, isResponseBodyExpected: false, acceptedResponseData: DataMarker.Exception),
+      FileDelete  = new Endpoint(theMethod: Method.Post, withMarker: DataMarker.DeleteFileRequest, withId: "File/Delete", timeoutMilliseconds: Timeout.Default, isResponseBodyExpected: false, acceptedResponseData: DataMarker.ErrorData),
+      FileGet     = new Endpoint(theMethod: Method.Post, withMarker: DataMarker.GetFileRequest, withId: "File/Get", timeoutMilliseconds: Timeout.Default, isResponseBodyExpected: true, acceptedResponseData: DataMarker.ErrorData),
+      FilePut     = new Endpoint(theMethod: Method.Post, withMarker: DataMarker.PutFileRequest, withId: "File/Put", timeoutMilliseconds: Timeout.Default, isResponseBodyExpected: false, acceptedResponseData: DataMarker.ErrorData),
+      Folder      = new Endpoint(theMethod: Method.Post, withMarker: DataMarker.GetFolderRequest, withId: "Folder/Folder", timeoutMilliseconds: Timeout.Medium, isResponseBodyExpected: true, acceptedResponseData: DataMarker.ErrorData),
+      FolderDelete = new Endpoint(theMethod: Method.Post, withMarker: DataMarker.DeleteFolderRequest, withId: "Folder/Delete", timeoutMilliseconds: Timeout.Default, isResponseBodyExpected: false, acceptedResponseData: DataMarker.ErrorData),
 
-      UpdateAttr  = new Endpoint(theMethod: Method.Post, withMarker: DataMarker.Attributes, withId: "Device/" + DataMarker.Attributes, timeoutMilliseconds: Timeout.Default, isResponseBodyExpected: false, acceptedResponseData: DataMarker.Exception),
+      UpdateAttr  = new Endpoint(theMethod: Method.Post, withMarker: DataMarker.UpdateAttributesRequest, withId: "Device/" + DataMarker.UpdateAttributesRequest, timeoutMilliseconds: Timeout.Default, isResponseBodyExpected: false, acceptedResponseData: DataMarker.ErrorData),
       //--------------------------
 
-      Tag = new Endpoint(theMethod : Method.Post, withMarker: DataMarker.Tag, withId: "Device/" + DataMarker.Tag, timeoutMilliseconds: Timeout.Default, isResponseBodyExpected: true, acceptedResponseData: DataMarker.Exception),
-      Untag = new Endpoint(theMethod : Method.Post, withMarker: DataMarker.Untag, withId: "Device/" + DataMarker.Untag, timeoutMilliseconds: Timeout.Default, isResponseBodyExpected: false, acceptedResponseData: DataMarker.Exception),
-      Schedule = new Endpoint(theMethod : Method.Post, withMarker: DataMarker.Schedule, withId: "Device/" + DataMarker.Schedule, timeoutMilliseconds: Timeout.Medium, isResponseBodyExpected: true, acceptedResponseData: DataMarker.Exception),
-      Labels = new Endpoint(theMethod : Method.Post, withMarker: DataMarker.Labels, withId: "Device/" + DataMarker.Labels, timeoutMilliseconds: Timeout.Medium, isResponseBodyExpected: true, acceptedResponseData: DataMarker.Exception),
-      GetTrend = new Endpoint(theMethod : Method.Post, withMarker: DataMarker.GetTrendLog, withId: "Device/" + DataMarker.GetTrendLog, timeoutMilliseconds: Timeout.Medium, isResponseBodyExpected: true, acceptedResponseData: DataMarker.Exception),
-      ClearTrend = new Endpoint(theMethod : Method.Post, withMarker: DataMarker.ClearTrendLog, withId: "Device/" + DataMarker.ClearTrendLog, timeoutMilliseconds: Timeout.Medium, isResponseBodyExpected: false, acceptedResponseData: DataMarker.Exception),
+      Tag = new Endpoint(theMethod : Method.Post, withMarker: DataMarker.Tag, withId: "Device/" + DataMarker.Tag, timeoutMilliseconds: Timeout.Default, isResponseBodyExpected: true, acceptedResponseData: DataMarker.ErrorData),
+      Untag = new Endpoint(theMethod : Method.Post, withMarker: DataMarker.Untag, withId: "Device/" + DataMarker.Untag, timeoutMilliseconds: Timeout.Default, isResponseBodyExpected: false, acceptedResponseData: DataMarker.ErrorData),
+      Schedule = new Endpoint(theMethod : Method.Post, withMarker: DataMarker.Schedule, withId: "Device/" + DataMarker.Schedule, timeoutMilliseconds: Timeout.Medium, isResponseBodyExpected: true, acceptedResponseData: DataMarker.ErrorData),
+      Labels = new Endpoint(theMethod : Method.Post, withMarker: DataMarker.DynamicChoice, withId: "Device/" + DataMarker.DynamicChoice, timeoutMilliseconds: Timeout.Medium, isResponseBodyExpected: true, acceptedResponseData: DataMarker.ErrorData),
+      GetTrend = new Endpoint(theMethod : Method.Post, withMarker: DataMarker.TrendData, withId: "Device/" + DataMarker.TrendData, timeoutMilliseconds: Timeout.Medium, isResponseBodyExpected: true, acceptedResponseData: DataMarker.ErrorData),
+      ClearTrend = new Endpoint(theMethod : Method.Post, withMarker: DataMarker.TrendClearData, withId: "Device/" + DataMarker.TrendClearData, timeoutMilliseconds: Timeout.Medium, isResponseBodyExpected: false, acceptedResponseData: DataMarker.ErrorData),
 
-      Transform = new Endpoint(Method.Post, DataMarker.Transform, "Extension/Transform");
+      Transform = new Endpoint(Method.Post, DataMarker.ReorderExtensionRequest, "Extension/Transform");
 
     /// <summary>
     /// Used when the device reports no endpoint list. The first entry is the number 3000, not an
@@ -106,7 +106,7 @@ namespace selraRen.Communication
         // Exception is always appended, so error forms survive filtering whatever the endpoint
         // expects. With no accepted types the filter stays null and nothing is filtered.
         var responseFilterList = new List<DataMarker>(acceptedResponseData);
-        responseFilterList.Add(DataMarker.Exception);
+        responseFilterList.Add(DataMarker.ErrorData);
 
         this.responseFilter = responseFilterList.ToArray();
       }

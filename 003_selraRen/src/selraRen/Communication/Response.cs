@@ -34,7 +34,7 @@ namespace selraRen.Communication
 
     internal IEnumerable<SerializableForm> Errors()
     {
-      return content?.Where(element => element.marker == DataMarker.Exception)
+      return content?.Where(element => element.marker == DataMarker.ErrorData)
                     ?? new SerializableForm[0];
     }
 

@@ -58,7 +58,7 @@ namespace selraRen.Communication
       // A usable reply is OK and carries exactly one form; anything else leaves the details fields
       // as they were before the call.
       if (IsConnectionSuccessfull(response))
-        ExtractConnectionParams(response.content, out details.nonce, out details.salt, out details.veltenoVersion);
+        response.content.ExtractConnectionParams(out details.nonce, out details.salt, out details.veltenoVersion);
 
       // Success is judged from the details fields, not from the response, so values already in
       // details count too.
@@ -95,7 +95,7 @@ namespace selraRen.Communication
 
       AppendErrors(response, details.errors);
 
-      var responseParsed = ExtractAuthorizationResponse(response.content,
+      var responseParsed = response.content.ExtractAuthorizationResponse(
         out string id,
         out details.supportedEndpoints,
         out details.schemaChecksum);

@@ -65,7 +65,7 @@ namespace selraRen.Communication
     internal async Task<Response> Execute(Endpoint endpoint, params SerializableForm[] data)
     {
       // Before authorization, only the Connect and Authorize calls may be sent.
-      if (!IsConnected && !(endpoint.marker == DataMarker.Connect || endpoint.marker == DataMarker.Authorize))
+      if (!IsConnected && !(endpoint.marker == DataMarker.ConnectRequest || endpoint.marker == DataMarker.AuthorizationRequest))
       {
         Log.Error($"Can't execute {endpoint} when not connected.");
         return null;

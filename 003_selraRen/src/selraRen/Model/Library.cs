@@ -121,7 +121,7 @@ namespace selraRen.Model
 
         static (string name, Version version) TryParseVersion (SerializableForm data)
         {
-            if (data.marker != DataMarker.LibraryVersionUpdate)
+            if (data.marker != DataMarker.LibraryData)
             {
                 throw new Exception("Wrong marker");
             }

@@ -45,7 +45,7 @@ namespace selraRen.Model
         public static bool ExtractError(this SerializableForm form, out NeeError extracted)
         {
             extracted = null;
-            if (form.marker != DataMarker.Error)
+            if (form.marker != DataMarker.ErrorData)
             {
                 return false;
             }

@@ -81,7 +81,7 @@ namespace selraRen.Model
 
         private static ushort[] ExtractAppliedExtensions(SerializableForm data)
         {
-            SerializableForm[] extensions = Helper.ToArray(data.elements.Filter(DataMarker.BeginExtension));
+            SerializableForm[] extensions = Helper.ToArray(data.elements.Filter(DataMarker.PersistentExtension));
             List<ushort> toReturn = new List<ushort>();
 
             // A byte counter fits, since extension indices are bytes on the wire. Above 255

@@ -15,7 +15,7 @@ namespace selraRen.Model
 
         internal static SerializableForm Identification(this SerializableForm.StaticExtensionAnchor _, string username)
         {
-            return new SerializableForm(DataMarker.AnonymousIdentification, new object[] { username });
+            return new SerializableForm(DataMarker.AuthenticationData, new object[] { username });
         }
 
         /// <summary>
@@ -115,6 +115,6 @@ namespace selraRen.Model
         /// First throws when the list has no ServerIdentification form; only a null list gives the
         /// empty array.
         /// </summary>
-        static object[] VeltenoData(this List<SerializableForm> fromSerializedData) => ((fromSerializedData?.Where(serialized => serialized.marker == DataMarker.ServerIdentification))?.First())?.data ?? new object[0];
+        static object[] VeltenoData(this List<SerializableForm> fromSerializedData) => ((fromSerializedData?.Where(serialized => serialized.marker == DataMarker.GuidData))?.First())?.data ?? new object[0];
     }
 }

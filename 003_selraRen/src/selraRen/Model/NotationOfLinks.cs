@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Framework.Serialization;
 
 namespace selraRen.Model
@@ -10,7 +11,7 @@ namespace selraRen.Model
         {
             try
             {
-                SerializableForm[] links = Helper.ToArray(rawData.Filter(DataMarker.BeginLink));
+                SerializableForm[] links = Helper.ToArray(rawData.Filter(DataMarker.PersistentLink));
                 result = new WriteableLinkData[links.Length];
                 for (int i = 0; i < result.Length; i++)
                 {
@@ -63,8 +64,8 @@ namespace selraRen.Model
             {
                 // Slot values and static meta are paired by position, so the static bundle must
                 // hold at least as many entries as there are values.
-                object[] slotValues = rawData.Filter(DataMarker.BeginSlotArray).First().data;
-                object[] slotStatic = rawData.Filter(DataMarker.StaticBundle).First().data;
+                object[] slotValues = rawData.Filter(DataMarker.SlotsValuesData).First().data;
+                object[] slotStatic = rawData.Filter(DataMarker.SlotsMetaData).First().data;
 
                 List<WriteableSlotData> toReturn = new List<WriteableSlotData>();
 

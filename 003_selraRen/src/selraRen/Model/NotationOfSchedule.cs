@@ -25,7 +25,7 @@ namespace selraRen.Model
         {
             // Slots: 0 is the element id, 1 is the change times and 2 is the values. Slot 3 is
             // left null here.
-            var scheduleForm = new SerializableForm(DataMarker.structuredView, new object[4]);
+            var scheduleForm = new SerializableForm(DataMarker.Schedule, new object[4]);
             ((object[])scheduleForm.data)[0] = elementPersistentId;
             SerializeEvents(toBeSerialized.Weekly.Events(), WeekStart, out uint[] changeTimes, out double[] values);
 
@@ -153,7 +153,7 @@ namespace selraRen.Model
 
             extracted = null;
 
-            if (dataForm.marker != DataMarker.structuredView)
+            if (dataForm.marker != DataMarker.Schedule)
             {
                 return false;
             }
@@ -198,7 +198,7 @@ namespace selraRen.Model
         /// </summary>
         static SerializableForm SpecialEventForm(ISchedule specialEvent)
         {
-            var specialEventForm = new SerializableForm(DataMarker.structuredView, ScheduleData.IrregularDaysNotation(specialEvent));
+            var specialEventForm = new SerializableForm(DataMarker.Schedule, ScheduleData.IrregularDaysNotation(specialEvent));
 
             SerializeEvents(specialEvent.Events(), DayStart, out uint[] changeTimes, out double[] values);
 

@@ -105,7 +105,7 @@ namespace selraRen.Model
         {
             try
             {
-                if (dataForms[0]?.data == null || dataForms[0].marker != DataMarker.trendLog)
+                if (dataForms[0]?.data == null || dataForms[0].marker != DataMarker.TrendData)
                 {
                     throw new ArgumentException("wrong marker / empty data");
                 }

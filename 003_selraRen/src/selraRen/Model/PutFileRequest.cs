@@ -47,7 +47,7 @@ namespace selraRen.Model
 
         static async Task PutChunk(Server server, string destination, byte[] nextChunk, int offset)
         {
-            SerializableForm filePutRequest = new SerializableForm(DataMarker.FilePut, new object[] { destination, nextChunk, offset });
+            SerializableForm filePutRequest = new SerializableForm(DataMarker.PutFileRequest, new object[] { destination, nextChunk, offset });
             var request =  server.FilePut(filePutRequest);
             await request;
             // An error response is turned into an exception, which PutFile logs before it returns

@@ -40,7 +40,7 @@ namespace selraRen.Model
             // Only the first form is considered; when it is not a BeginElements marker the result
             // is empty and ReadApplication reports failure. An empty tree makes FirstOrDefault
             // return null, and reading its marker then throws.
-            return treeData.FirstOrDefault().marker != DataMarker.BeginElements ? new List<SerializableForm>() : Helper.ToList(treeData.FirstOrDefault().elements);
+            return treeData.FirstOrDefault().marker != DataMarker.TreeData ? new List<SerializableForm>() : Helper.ToList(treeData.FirstOrDefault().elements);
         }
 
         private bool ValidateElementsCache(List<SerializableForm> initialData)
@@ -326,8 +326,8 @@ namespace selraRen.Model
         {
             // Libraries must be extracted before prototypes, because prototype extraction resolves
             // each prototype against these libraries.
-            Cache.Schema.Libraries = ExtractLibraries(data.Where(form => form.marker == DataMarker.BeginArray)).ToList();
-            Cache.Schema.Elements = ExtractPrototypes(data.Where(by => by.marker != DataMarker.BeginArray), Cache.Schema.Libraries.ToList());
+            Cache.Schema.Libraries = ExtractLibraries(data.Where(form => form.marker == DataMarker.LibrarySchema)).ToList();
+            Cache.Schema.Elements = ExtractPrototypes(data.Where(by => by.marker != DataMarker.LibrarySchema), Cache.Schema.Libraries.ToList());
         }
 
         private async Task<bool> RequestSchema()
@@ -475,7 +475,7 @@ namespace selraRen.Model
         public async Task<bool> PullTrendData(string id, long startSeq)
         {
             // The string id and the start sequence are sent as the form data, in that order.
-            SerializableForm form = new SerializableForm(DataMarker.GetTrend, new object[] { id, startSeq }, null);
+            SerializableForm form = new SerializableForm(DataMarker.TrendData, new object[] { id, startSeq }, null);
             List<SerializableForm> response = await Remote.GetTrend(form);
             Trend recievedTrend = response != null ? NotationOfTrend.ExtractTrend(response) : null;
             // A missing or unparsable response caches an empty trend instead of null, so the
@@ -487,7 +487,7 @@ namespace selraRen.Model
 
         public async Task<bool> EraseAndFlushTrendData(string id, long upToTimestamp)
         {
-            SerializableForm form = new SerializableForm(DataMarker.ClearTrend, new object[] { id, upToTimestamp }, null);
+            SerializableForm form = new SerializableForm(DataMarker.TrendClearData, new object[] { id, upToTimestamp }, null);
             await Remote.ClearTrend(form);
             Cache.Trends.Delete(id);
             return true;

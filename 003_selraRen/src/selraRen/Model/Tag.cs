@@ -1,7 +1,7 @@
 using Framework.Serialization;
 using System;
 
-using Library.PEUtilities;
+using PEUtilities;
 
 namespace selraRen.Model {
 

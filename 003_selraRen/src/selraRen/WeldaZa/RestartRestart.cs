@@ -26,7 +26,7 @@ namespace selraRen.WeldaZa
                 return false;
             }
 
-            if (!self.device.Cache.FindElement(out Element device, withPrototype: prototype))
+            if (!self.device.Cache.FindElement(out Element device, ofType: prototype))
             {
                 Log.Error("Could not found Device Component");
                 return false;
@@ -86,7 +86,7 @@ namespace selraRen.WeldaZa
         {
             if (!self.device.Remote.IsConnected)
             {
-                if (await self.device.Connect(username, password) != Remote.LoginStatus.LoggedOn)
+                if (await self.device.Connect(username, password) != RemoteDevice.HandshakeResult.Authorized)
                 {
                     return false;
                 }

@@ -116,7 +116,7 @@ namespace selraRen.WeldaZa
             }
 
             string path       = pathToLibs + toBeRemoved.Name + ".pe";
-            var    parameters = new SerializableForm(DataMarker.Array, new object[] { path }, null);
+            var    parameters = new SerializableForm(DataMarker.FolderItem, new object[] { path }, null);
 
             var request = controller.Remote.FileDelete(parameters);
             await request;
