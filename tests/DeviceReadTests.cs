@@ -72,7 +72,7 @@ namespace Tests
             var (_, client) = await DeviceStand.Connected();
             var app = client.Element("App");
             Assert.Null(app.Parent);
-            Assert.Equal(new[] { "Device", "Arm" }, app.Children.Select(child => child.Name));
+            Assert.Equal(new[] { "Device", "Arm", "Shift" }, app.Children.Select(child => child.Name));
 
             var shoulder = client.Element("Shoulder");
             var elbow = client.Element("Elbow");

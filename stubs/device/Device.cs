@@ -99,7 +99,10 @@ namespace DeviceStandIn
                 else if (!handlers.TryGetValue(endpoint, out var handler))
                     status = HttpStatusCode.NotFound;
                 else
+                {
+                    currentSession = session;
                     (status, answer) = (HttpStatusCode.OK, Handle(handler, parameters).ToArray());
+                }
             }
 
             response.StatusCode = (int)status;

@@ -70,7 +70,7 @@ namespace selraRen.Communication
       Untag = new Endpoint(theMethod : Method.Post, withMarker: DataMarker.Untag, withId: "Device/" + DataMarker.Untag, timeoutMilliseconds: Timeout.Default, isResponseBodyExpected: false, acceptedResponseData: DataMarker.ErrorData),
       Schedule = new Endpoint(theMethod : Method.Post, withMarker: DataMarker.Schedule, withId: "Device/" + DataMarker.Schedule, timeoutMilliseconds: Timeout.Medium, isResponseBodyExpected: true, acceptedResponseData: DataMarker.ErrorData),
       Labels = new Endpoint(theMethod : Method.Post, withMarker: DataMarker.DynamicChoice, withId: "Device/" + DataMarker.DynamicChoice, timeoutMilliseconds: Timeout.Medium, isResponseBodyExpected: true, acceptedResponseData: DataMarker.ErrorData),
-      GetTrend = new Endpoint(theMethod : Method.Post, withMarker: DataMarker.TrendData, withId: "Device/" + DataMarker.TrendData, timeoutMilliseconds: Timeout.Medium, isResponseBodyExpected: true, acceptedResponseData: DataMarker.ErrorData),
+      GetTrend = new Endpoint(theMethod : Method.Post, withMarker: DataMarker.TrendData, withId: "Device/" + DataMarker.TrendData, timeoutMilliseconds: Timeout.Medium, isResponseBodyExpected: true, acceptedResponseData: new[] { DataMarker.TrendData, DataMarker.TrendSamples }),
       ClearTrend = new Endpoint(theMethod : Method.Post, withMarker: DataMarker.TrendClearData, withId: "Device/" + DataMarker.TrendClearData, timeoutMilliseconds: Timeout.Medium, isResponseBodyExpected: false, acceptedResponseData: DataMarker.ErrorData),
 
       Transform = new Endpoint(Method.Post, DataMarker.ReorderExtensionRequest, "Extension/Transform");
