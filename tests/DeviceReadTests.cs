@@ -39,7 +39,7 @@ namespace Tests
         [Fact]
         public async Task ReadsTheSchemaAndKeepsItOnDisk()
         {
-            var (_, client) = await DeviceStand.Connected(read: false);
+            var (device, client) = await DeviceStand.Connected(read: false);
             Assert.True(await client.ReadSchema());
 
             var libraries = client.Cache.Schema.Libraries.ToDictionary(library => library.Name);
@@ -59,11 +59,11 @@ namespace Tests
 
             // The schema is kept under its checksum; a later read takes it from there.
             var cached = Path.Combine(SchemaCacheStorage.SchemaCachePath, client.schemaChecksum + ".schema");
-            var forms = File.ReadAllBytes(cached).Deserialize().ToList();
-            File.WriteAllBytes(cached, new SerializableCollection(forms.Where(form => form.marker != DataMarker.ExtensionSchema).ToArray()).Serialize());
+            Assert.Equal(new SerializableCollection((await client.Remote.Schema()).ToArray()).Serialize(), File.ReadAllBytes(cached));
+            device.handlers.Remove("Schema");
             Assert.True(await client.ReadSchema());
-            Assert.False(client.Cache.FindPrototype(out _, "Limiter"));
-            client.Disconnect();
+            Assert.True(client.Cache.FindPrototype(out _, "Limiter"));
+            Assert.Null(await client.Remote.Schema());
         }
 
         [Fact]

@@ -16,8 +16,15 @@ namespace Tests
 
         static DeviceStand()
         {
-            // The schema cache lives under the local application data folder; keep it in a folder of the tests.
+            // The schema cache lives under the local application data folder; keep it in a folder of the tests,
+            // and write it once here, since tests that run side by side would write the same file.
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateTempSubdirectory().FullName);
+            var (device, port) = Start();
+            var client = new RemoteDevice("127.0.0.1", port);
+            client.ConnectSync(User, Password);
+            client.ReadSchema().Wait();
+            client.Disconnect();
+            device.Stop();
         }
 
         internal static int FreePort()

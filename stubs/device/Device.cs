@@ -23,7 +23,7 @@ namespace DeviceStandIn
         private readonly DeviceData state;
         private readonly HttpListener listener = new();
         private readonly object access = new();
-        private readonly Dictionary<string, Func<SerializableForm[], IEnumerable<SerializableForm>>> handlers;
+        internal readonly Dictionary<string, Func<SerializableForm[], IEnumerable<SerializableForm>>> handlers;
         private readonly Dictionary<Guid, (string user, string salt)> attempts = new();
         private readonly SerializableForm[] schema;
         private readonly uint schemaChecksum;
@@ -37,6 +37,8 @@ namespace DeviceStandIn
             state = DeviceData.Read(dataFile);
             foreach (var element in state.elements)
                 Load(element);
+            foreach (var library in state.libraries)
+                files[$"/system/libraries/{library.name}.pe"] = Encoding.UTF8.GetBytes(library.name);
 
             schema = SchemaForms().ToArray();
             schemaChecksum = BitConverter.ToUInt32(SHA256.HashData(new SerializableCollection(schema).Serialize()), 0);

@@ -27,6 +27,18 @@ namespace DeviceStandIn
             handlers["Poll"] = _ => Poll();
             handlers["Device/TrendData"] = Trend;
             handlers["Device/TrendClearData"] = ClearTrend;
+            handlers["Invoke"] = Invoke;
+            handlers["File/Put"] = PutFile;
+            handlers["File/Get"] = parameters => parameters.Select(path => new SerializableForm(DataMarker.FileData, new object[] { Path(path), files[Path(path)] }));
+            handlers["File/Delete"] = parameters => parameters.Where(path => !files.Remove(Path(path))).Select(path => Error($"No such file: {Path(path)}"));
+            handlers["Folder/Folder"] = parameters => parameters.SelectMany(folder => FilesIn(Path(folder)))
+                .Select(file => new SerializableForm(DataMarker.FolderItem, new object[] { file, files[file].Length }));
+            handlers["Folder/Delete"] = parameters => { foreach (var file in parameters.SelectMany(folder => FilesIn(Path(folder)))) files.Remove(file); return new SerializableForm[0]; };
+            handlers["PTFLog/Add"] = parameters => { log.AddRange(parameters); return new SerializableForm[0]; };
+            handlers["Logs"] = _ => log.ToArray();
+            handlers["FB/Rename"] = Rename;
+            foreach (var refused in new[] { "FB/Add", "FB/Link", "FB/Remove", "FB/Reorder", "Links/Remove", "Extension/Add", "Extension/Remove", "Extension/Transform", "Device/UpdateAttributesRequest" })
+                handlers[refused] = _ => new[] { Error($"{refused} is not carried out by the device stand-in") };
         }
 
         private ElementData ByPersistentId(object persistentId) => state.elements.First(element => element.persistentId == (ulong)persistentId);
@@ -155,6 +167,55 @@ namespace DeviceStandIn
         {
             if (trends.TryGetValue((string)parameters[0].data[0], out var samples))
                 samples.RemoveAll(sample => sample.nanoseconds <= Convert.ToInt64(parameters[0].data[1]));
+            return new SerializableForm[0];
+        }
+    
+        private readonly List<SerializableForm> log = new();
+        /// <summary>The device's files by path; each library it reports starts with its .pe file.</summary>
+        internal readonly Dictionary<string, byte[]> files = new();
+
+        private static string Path(SerializableForm form) => (string)form.data[0];
+
+        private IEnumerable<string> FilesIn(string folder) => files.Keys.Where(file => file.StartsWith(folder)).ToArray();
+
+        /// <summary>
+        /// Method (element id, action name, value): runs the action and logs it. Restart on the
+        /// DeviceService ends every session and answers 503 while the device restarts.
+        /// </summary>
+        private IEnumerable<SerializableForm> Invoke(SerializableForm[] parameters)
+        {
+            var (id, action, value) = ((ushort)parameters[0].data[0], (string)parameters[0].data[1], parameters[0].data[2]);
+            var element = state.Element(id);
+            var actions = element.extensions.Prepend(element.prototype).SelectMany(prototype => state.Prototype(prototype).slots).Where(slot => slot.IsAction());
+            if (!actions.Any(slot => slot.name == action))
+                return new[] { Error($"{element.name} has no action {action}") };
+
+            log.Add(new SerializableForm(DataMarker.LogData, new object[] { $"{action} invoked on {element.name} with {value ?? "no value"}" }));
+            if (action == "Restart" && state.Prototype(element.prototype).name.EndsWith(".DeviceService"))
+            {
+                sessions.Clear();
+                restartingUntil = DateTime.Now.AddSeconds(2);
+            }
+            return new SerializableForm[0];
+        }
+
+        /// <summary>PutFileRequest (path, chunk, offset): writes the chunk into the file at its offset.</summary>
+        private IEnumerable<SerializableForm> PutFile(SerializableForm[] parameters)
+        {
+            var (path, chunk, offset) = ((string)parameters[0].data[0], (byte[])parameters[0].data[1], (int)parameters[0].data[2]);
+            var content = files.GetValueOrDefault(path, new byte[0]);
+            if (content.Length < offset + chunk.Length)
+                Array.Resize(ref content, offset + chunk.Length);
+            chunk.CopyTo(content, offset);
+            files[path] = content;
+            return new SerializableForm[0];
+        }
+
+        /// <summary>RenameData (element id, new name).</summary>
+        private IEnumerable<SerializableForm> Rename(SerializableForm[] parameters)
+        {
+            foreach (var rename in parameters)
+                state.Element((ushort)rename.data[0]).name = (string)rename.data[1];
             return new SerializableForm[0];
         }
     }

@@ -57,10 +57,10 @@ namespace selraRen.Communication
 
       Libraries = new Endpoint(Method.Post, DataMarker.DeviceLibrariesRequest, "Libraries"),
 
-      FileDelete  = new Endpoint(theMethod: Method.Post, withMarker: DataMarker.DeleteFileRequest, withId: "File/Delete", timeoutMilliseconds: Timeout.Default, isResponseBodyExpected: false, acceptedResponseData: DataMarker.ErrorData),
-      FileGet     = new Endpoint(theMethod: Method.Post, withMarker: DataMarker.GetFileRequest, withId: "File/Get", timeoutMilliseconds: Timeout.Default, isResponseBodyExpected: true, acceptedResponseData: DataMarker.ErrorData),
+      FileDelete  = new Endpoint(theMethod: Method.Post, withMarker: DataMarker.DeleteFileRequest, withId: "File/Delete", timeoutMilliseconds: Timeout.Default, isResponseBodyExpected: true, acceptedResponseData: DataMarker.ErrorData),
+      FileGet     = new Endpoint(theMethod: Method.Post, withMarker: DataMarker.GetFileRequest, withId: "File/Get", timeoutMilliseconds: Timeout.Default, isResponseBodyExpected: true, acceptedResponseData: DataMarker.FileData),
       FilePut     = new Endpoint(theMethod: Method.Post, withMarker: DataMarker.PutFileRequest, withId: "File/Put", timeoutMilliseconds: Timeout.Default, isResponseBodyExpected: false, acceptedResponseData: DataMarker.ErrorData),
-      Folder      = new Endpoint(theMethod: Method.Post, withMarker: DataMarker.GetFolderRequest, withId: "Folder/Folder", timeoutMilliseconds: Timeout.Medium, isResponseBodyExpected: true, acceptedResponseData: DataMarker.ErrorData),
+      Folder      = new Endpoint(theMethod: Method.Post, withMarker: DataMarker.GetFolderRequest, withId: "Folder/Folder", timeoutMilliseconds: Timeout.Medium, isResponseBodyExpected: true, acceptedResponseData: DataMarker.FolderItem),
       FolderDelete = new Endpoint(theMethod: Method.Post, withMarker: DataMarker.DeleteFolderRequest, withId: "Folder/Delete", timeoutMilliseconds: Timeout.Default, isResponseBodyExpected: false, acceptedResponseData: DataMarker.ErrorData),
 
       UpdateAttr  = new Endpoint(theMethod: Method.Post, withMarker: DataMarker.UpdateAttributesRequest, withId: "Device/" + DataMarker.UpdateAttributesRequest, timeoutMilliseconds: Timeout.Default, isResponseBodyExpected: false, acceptedResponseData: DataMarker.ErrorData),
