@@ -19,10 +19,10 @@ namespace selraRen.Model
     /// 
     /// !!! It changed for version 0.0.6 - references are no longer used
     /// 
-    /// + Value:  Data<DataMarker.SlotSchema, string>   Name
-    /// + Value:  Data<DataMarker.SlotSchema, Type>     Type
+    /// + Value:  Data<DataMarker.prototype, string>   Name
+    /// + Value:  Data<DataMarker.prototype, Type>     Type
     /// + Value:  Collection<Collection>                Attributes:  Value[]  (array of param-type-name-value composites, [composite] is with constant size = 4)
-    ///        + 0. DataMarker.SlotSchema,   Data<string>,  Data<Type>,  Data<any>
+    ///        + 0. DataMarker.prototype,   Data<string>,  Data<Type>,  Data<any>
     /// 
     /// 
     /// Example of schema:
