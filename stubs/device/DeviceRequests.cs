@@ -46,12 +46,11 @@ namespace DeviceStandIn
         /// <summary>SetOfTags (persistent id) holding Tag forms (namespace, name) each with its value; the device adds the flags.</summary>
         private IEnumerable<SerializableForm> Tag(SerializableForm[] parameters)
         {
+            // A tag already there under the same namespace and name is replaced.
             var element = ByPersistentId(parameters[0].data[0]);
+            Untag(parameters);
             foreach (var tag in parameters[0].elements)
-            {
-                element.tagForms.RemoveAll(known => known.data[0].Equals(tag.data[0]) && known.data[1].Equals(tag.data[1]));
                 element.tagForms.Add(TagForm((string)tag.data[0], (string)tag.data[1], 0u, tag.elements.First()));
-            }
             return new SerializableForm[0];
         }
 
