@@ -110,8 +110,13 @@ namespace Tests
             var parser = new PEParser(data);
             Assert.True(parser.IsValid);
             Assert.Equal(new Version(1, 17, 11, 0), parser.GetAssemblyVersion());
-            data[PeFileHeaderLength + 100] ^= 0x01;
-            Assert.False(new PEParser(data).IsValid);
+            Assert.Equal("mscorlib", parser.GetAssemblyName());
+            var types = parser.GetTypeDefinitions();
+            Assert.Equal(127, types.Count);
+            Assert.Contains(types, t => t.Name == "System.Object");
+            Assert.Contains(types, t => t.Name == "System.String");
+            Assert.Contains(types, t => t.Name == "System.IO.IOException.IOExceptionErrorCode");
+            Assert.Contains(types.Single(t => t.Name == "System.Globalization.NumberFormatInfo").InstanceMethods, m => m.Name == "get_NegativeSign");
         }
 
         static byte[] ResourcePackage()

@@ -19,7 +19,7 @@ namespace LibraryUtilities
 
         public PRFile(string filePath)
         {
-            using FileStream readResource = new(filePath, FileMode.Open);
+            using FileStream readResource = new(filePath, FileMode.Open, FileAccess.Read);
             using BinaryReader binaryReadResource = new(readResource, Encoding.UTF8, false);
             // On a bad marker or checksum the object keeps only IsValid false; Name and Version
             // stay unset and ResourceFiles stays empty.

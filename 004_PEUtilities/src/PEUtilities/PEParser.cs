@@ -16,7 +16,7 @@ namespace PEUtilities
         /// </summary>
         public PEParser(string filePath)
         {
-            var peFile = File.Open(filePath, FileMode.Open);
+            var peFile = File.Open(filePath, FileMode.Open, FileAccess.Read);
             fileContent = new byte[peFile.Length];
             peFile.Read(fileContent, 0, (int)peFile.Length);
             peFile.Close();

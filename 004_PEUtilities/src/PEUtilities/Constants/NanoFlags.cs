@@ -14,7 +14,7 @@ namespace PEUtilities.Constants
         /// The highest scope value, all three scope bits, so also the scope mask.
         /// </summary>
         TD_Scope_NestedFamORAssem = 0x0007,
-        TD_BeforeFieldInit = 0x0100,
+        TD_BeforeFieldInit = 0x1000,
     }
 
     /// <summary>
