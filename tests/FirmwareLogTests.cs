@@ -40,8 +40,11 @@ namespace Tests
                 "  [power] Error: battery low",
                 "  next index: 3",
                 "channels:",
-                "  motion: Debug",
+                "  motion: Warning",
                 "  power: Undefined",
+                "kept at the channel levels:",
+                "  [motion] Warning: joint 3 stalled",
+                "  next index: 4",
                 ""), printed);
         }
     }

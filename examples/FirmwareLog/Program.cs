@@ -1,6 +1,6 @@
 // The short example of FirmwareApi.Log, run inside the firmware stand-in (stubs/firmware): it adds
 // entries on two channels, reads them back in two batches, sets and reads the buffer size, sets
-// channel levels and lists the channels.
+// channel levels, lists the channels and adds one entry below a channel's level and one at it.
 using System;
 using FirmwareApi.Log;
 
@@ -31,10 +31,15 @@ internal static class Program
         Console.WriteLine("kept after resizing:");
         Print(log.Get(0, 10, out next), next);
 
-        log.SetChannel("motion", LogLevel.Debug);
+        log.SetChannel("motion", LogLevel.Warning);
         log.SetChannel("power", LogLevel.Undefined);
         Console.WriteLine("channels:");
         foreach (var channel in log.GetChannels())
             Console.WriteLine("  " + channel.Name + ": " + (LogLevel)channel.Level);
+
+        log.Add(new LogEntry("motion", LogLevel.Debug, "gripper opened"));
+        log.Add(new LogEntry("motion", LogLevel.Warning, "joint 3 stalled"));
+        Console.WriteLine("kept at the channel levels:");
+        Print(log.Get(next, 10, out next), next);
     }
 }

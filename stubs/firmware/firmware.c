@@ -6,6 +6,8 @@
  * The log keeps entries up to the buffer size, dropping the oldest first. Every entry added gets the
  * next log index; GetLogs hands back entries from a start index in batches and sets
  * lastReturnedIndex to the index to start the next batch from. Channels are a table of name to level.
+ * An entry is recorded only when its level is at least the level set for its channel; a channel with
+ * no setting, or set to Undefined (255), records every level, as there is no parent above a channel.
  *
  * usage: firmware <program.exe> [arguments]
  */
@@ -53,9 +55,29 @@ static void drop_oldest(void)
     oldest_index++;
 }
 
+/* The level set for this channel, or Undefined (255) when it has no setting. */
+static uint8_t channel_level(MonoString *channel)
+{
+    char *name = mono_string_to_utf8(channel);
+    uint8_t level = 255;
+
+    for (int i = 0; name && i < channel_count; i++)
+        if (strcmp(channels[i].name, name) == 0)
+            level = channels[i].level;
+    mono_free(name);
+    return level;
+}
+
 static void add_log(MonoObject *entry)
 {
-    if (buffer_size == 0)
+    MonoClass *entry_class = log_class("LogEntry");
+    MonoString *channel;
+    uint8_t level, least;
+
+    mono_field_get_value(entry, mono_class_get_field_from_name(entry_class, "_logChannel"), &channel);
+    mono_field_get_value(entry, mono_class_get_field_from_name(entry_class, "_logLevel"), &level);
+    least = channel_level(channel);
+    if (buffer_size == 0 || (least != 255 && level < least))
         return;
     if (kept == buffer_size)
         drop_oldest();
