@@ -55,17 +55,24 @@ static void drop_oldest(void)
     oldest_index++;
 }
 
+/* The position of this channel in the table, or channel_count when it has no setting. */
+static int channel_position(const char *name)
+{
+    int i;
+
+    for (i = 0; i < channel_count && strcmp(channels[i].name, name) != 0; i++)
+        ;
+    return i;
+}
+
 /* The level set for this channel, or Undefined (255) when it has no setting. */
 static uint8_t channel_level(MonoString *channel)
 {
     char *name = mono_string_to_utf8(channel);
-    uint8_t level = 255;
+    int i = name ? channel_position(name) : channel_count;
 
-    for (int i = 0; name && i < channel_count; i++)
-        if (strcmp(channels[i].name, name) == 0)
-            level = channels[i].level;
     mono_free(name);
-    return level;
+    return i < channel_count ? channels[i].level : 255;
 }
 
 static void add_log(MonoObject *entry)
@@ -113,10 +120,8 @@ static uint16_t get_log_buffer_size(void)
 static void set_channel_setting(MonoString *channel, uint8_t level)
 {
     char *name = mono_string_to_utf8(channel);
-    int i;
+    int i = channel_position(name);
 
-    for (i = 0; i < channel_count && strcmp(channels[i].name, name) != 0; i++)
-        ;
     if (i == channel_count) {
         if (channel_count == MAX_CHANNELS) {
             mono_free(name);
