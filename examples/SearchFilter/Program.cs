@@ -2,6 +2,7 @@
 // the suggestions for each typed input, then learns the first suggestion of the last input and
 // prints that input's suggestions again. Learn writes the data set to .\home\unitsData.json.
 using System;
+using System.Collections.Generic;
 using System.IO;
 
 if (args.Length < 2)
@@ -15,11 +16,14 @@ Console.WriteLine("entities:");
 foreach (var (displayName, id) in filter.ProvideAllEntitiesDisplayNamesAndIds())
     Console.WriteLine($"  {id}: {displayName}");
 
+List<string> suggestions = null;
 for (var i = 1; i < args.Length; i++)
-    Console.WriteLine($"\"{args[i]}\": {string.Join(", ", filter.Suggestions(args[i]))}");
+{
+    suggestions = filter.Suggestions(args[i]);
+    Console.WriteLine($"\"{args[i]}\": {string.Join(", ", suggestions)}");
+}
 
 var last = args[^1];
-var suggestions = filter.Suggestions(last);
 if (suggestions.Count == 0)
     return 0;
 filter.Learn(suggestions[0], last);
