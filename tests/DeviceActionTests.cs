@@ -39,6 +39,12 @@ namespace Tests
         public async Task RestartWithCredentialsReconnects()
         {
             var (device, client) = await DeviceStand.Connected();
+            // A restart action that fails is not waited for.
+            var invoke = device.handlers["Invoke"];
+            device.handlers["Invoke"] = _ => new[] { DeviceStandIn.Device.Error("Restart refused") };
+            Assert.False(await client.System().Restart(DeviceStand.User, DeviceStand.Password));
+            device.handlers["Invoke"] = invoke;
+
             Assert.True(await client.System().Restart(DeviceStand.User, DeviceStand.Password));
             Assert.True(client.Remote.IsConnected);
             Assert.Single(device.sessions);
@@ -122,6 +128,8 @@ namespace Tests
 
             var refused = Assert.Single(await client.Remote.Link(new SerializableForm(DataMarker.ExisitingLinkData, new object[] { (ushort)4, (byte)0, (ushort)5, (byte)0 })));
             Assert.Equal((DataMarker.ErrorData, "FB/Link is not carried out by the device stand-in"), (refused.marker, refused.data[0]));
+            refused = Assert.Single(await client.Remote.Transform(new SerializableForm(DataMarker.ObjectIdsData, new object[] { (ushort)5 })));
+            Assert.Equal("Extension/Transform is not carried out by the device stand-in", refused.data[0]);
             client.Disconnect();
         }
     }

@@ -18,10 +18,11 @@ namespace Tests
         public async Task AddsAndRemovesTags()
         {
             var (_, client) = await DeviceStand.Connected();
-            Assert.True(await client.AddTags(1004, Tag.Create("site", "speed", 5)));
+            Assert.True(await client.AddTags(1004, Tag.Create("site", "speed", 5, TagProperties.Persistent)));
             Assert.True(await client.ReadApplication());
             Assert.True(client.Element("Shoulder").Optional.First(out Tag[] tags));
-            Assert.Equal(new[] { ("zone", (object)"A"), ("speed", 5) }, tags.Select(tag => (tag.Name, tag.TheValue)));
+            Assert.Equal(new[] { ("zone", (object)"A", TagProperties.None), ("speed", 5, TagProperties.Persistent) },
+                tags.Select(tag => (tag.Name, tag.TheValue, tag.Properties)));
 
             Assert.True(await client.RemoveTags(1004, Tag.Marker("site", "zone")));
             Assert.True(await client.ReadApplication());

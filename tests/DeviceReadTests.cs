@@ -18,6 +18,8 @@ namespace Tests
             var client = new RemoteDevice("127.0.0.1", port);
             var changes = 0;
             client.Remote.OnConnectionChange += _ => changes++;
+            // Before the device names its endpoints, the legacy list decides.
+            Assert.True(client.IsSupported("Authorize"));
 
             Assert.Equal(RemoteDevice.HandshakeResult.NotAuthorized, await client.Connect(DeviceStand.User, "wrong"));
             Assert.False(client.Remote.IsConnected);
@@ -80,6 +82,8 @@ namespace Tests
             Assert.Equal("Limiter", Assert.Single(elbow.Extenstions).ClassName);
             Assert.Equal(new object[] { 45.0, 30.0, false, 60.0 }, elbow.Slots.Select(slot => slot.Value));
             Assert.Same(shoulder.Slots[0], elbow.Slots[1].IngoingLink);
+            // A link from an element later in the tree is kept too.
+            Assert.Same(elbow.Slots[3], shoulder.Slots[1].IngoingLink);
             Assert.True(elbow.Slots[0].IsHidden() && !elbow.Slots[0].IsReadonly());
             Assert.True(shoulder.Slots[2].IsReadonly());
             Assert.Equal(new[] { "Home", "Reset" }, elbow.Actions().Select(action => action.Name));
@@ -93,6 +97,11 @@ namespace Tests
             Assert.Same(elbow, found);
             Assert.True(client.Cache.FindElement(out found, joint));
             Assert.Same(shoulder, found);
+
+            // A prototype missing from the schema leaves its slots without a definition.
+            client.Cache.Schema.Elements = client.Cache.Schema.Elements.Where(prototype => prototype.ClassName != "Limiter").ToList();
+            Assert.True(await client.ReadApplication());
+            Assert.Equal(((string)null, (object)60.0), (client.Element("Elbow").Slots[3].Name, client.Element("Elbow").Slots[3].Value));
             client.Disconnect();
         }
 

@@ -37,6 +37,10 @@ namespace Tests
             weekly.Clear(At(9, double.NaN, 11));
             Assert.Equal(new[] { At(8, 1, 9), At(11, 2, 14) }, weekly.Events());
             Assert.Equal(new[] { At(8, 1, 9), At(11, 2, 14), At(176, 1, 177), At(179, 2, 182) }, weekly.All(monday, monday.AddDays(14)));
+
+            // An event with no value is found like any other.
+            weekly.Apply(At(15, double.NaN, 16));
+            Assert.Contains(At(15, double.NaN, 16), weekly.Events());
         }
 
         [Fact]
@@ -49,6 +53,8 @@ namespace Tests
             Assert.Equal(wholeWeek.MovedBy(TimeSpan.FromDays(7)), schedule.Weekly.Next());
             // A special event has no current entry of its own, so the week's entry is current.
             Assert.Equal(wholeWeek, schedule.Current());
+            // Events stored in an earlier week repeat in this one.
+            Assert.Equal(wholeWeek, new Schedule(typeof(double), new[] { wholeWeek.MovedBy(TimeSpan.FromDays(-7)) }).Weekly.Current());
         }
 
         [Fact]
@@ -144,9 +150,6 @@ namespace Tests
             };
 
             var form = SerializableForm.Make.WithSchedule(99, schedule);
-            // The device adds the output type and puts the slot byte at the choice's index 0.
-            form.data[3] = "Double";
-            form.elements.Last().data[0] = (byte)4;
             Assert.True(ThroughBytes(form).ExtractSchedule(out var read));
 
             Assert.Equal(weekly, read.Weekly.Events());
@@ -166,7 +169,6 @@ namespace Tests
         {
             var labels = new Choice(new Dictionary<object, string> { [0.0] = "Off", [1.0] = "On" }, "?", "labels");
             var form = SerializableForm.Make.WithChoice(labels, 9);
-            form.data[0] = (byte)2;
             Assert.True(ThroughBytes(form).ExtractDynamicChoice(out var read));
             Assert.Equal((labels, true), (read, read.isEditable));
 
@@ -182,16 +184,10 @@ namespace Tests
         public void TagsTravelThroughBytes()
         {
             var tags = new[] { Tag.Create("site", "count", 5), Tag.Create("site", "ratio", 0.5), Tag.Create("site", "label", "A"),
-                Tag.Create("site", "on", true), Tag.Marker("site", "flag") };
+                Tag.Create("site", "on", true, TagProperties.Persistent), Tag.Marker("site", "flag") };
             var form = SerializableForm.Make.WithTags(77, tags);
             Assert.True(ThroughBytes(form).ExtractTags(out var read));
-            Assert.Empty(read);
-
-            // The device adds the flags field that the reader requires.
-            foreach (var tagForm in form.elements)
-                tagForm.data = tagForm.data.Append((uint)TagProperties.Persistent).ToArray();
-            Assert.True(ThroughBytes(form).ExtractTags(out read));
-            Assert.Equal(tags.Select(tag => (tag.Namespace, tag.Name, tag.TheValue, tag.ContentType, TagProperties.Persistent)),
+            Assert.Equal(tags.Select(tag => (tag.Namespace, tag.Name, tag.TheValue, tag.ContentType, tag.Properties)),
                 read.Select(tag => (tag.Namespace, tag.Name, tag.TheValue, tag.ContentType, tag.Properties)));
         }
 
@@ -226,6 +222,13 @@ namespace Tests
             cache.AddOrUpdate("t", TrendForms(15, (6_000_000_000, Sample(4, BitConverter.GetBytes(7.0)))).ExtractTrend());
             Assert.Equal(new[] { 1.0, 7.0 }, cache["t"].TrendSeries.Last().Samples.Select(sample => sample.Value));
             Assert.Equal(15, cache["t"].LastSequenceNumber);
+            // An update with no samples still moves the sequence number on.
+            cache.AddOrUpdate("t", TrendForms(20).ExtractTrend());
+            Assert.Equal(20, cache["t"].LastSequenceNumber);
+
+            // A sample of a type with no numeric reading gives NaN, and the rest of the trend stays.
+            var integer = TrendForms(0, (1, Sample(7, BitConverter.GetBytes(5)))).ExtractTrend();
+            Assert.True(double.IsNaN(integer.TrendSeries.Single().Samples.Single().Value));
 
             Assert.Null(new List<SerializableForm> { new SerializableForm(DataMarker.Tag, new object[0]) }.ExtractTrend());
         }

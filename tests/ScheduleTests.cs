@@ -19,7 +19,8 @@ namespace Tests
 
         static ScheduleTests()
         {
-            Dependencies.SetUp((message, _) => { lock (Errors) Errors.Add(message); }, utc => utc,
+            // Local time runs an hour ahead of the times that schedules are given.
+            Dependencies.SetUp((message, _) => { lock (Errors) Errors.Add(message); }, utc => utc.AddHours(1),
                 id => Calendars.TryGetValue(id, out var calendar) ? calendar : null);
         }
 
@@ -45,6 +46,15 @@ namespace Tests
             var winter = RepeatableDateRange(DayOfMonth.Day20, Month.December, DayOfMonth.Day5, Month.January);
             Assert.Equal(Day(2030, 12, 20), Nearest(winter, Day(2030, 12, 13)));
             Assert.Equal(Day(2031, 1, 2), Nearest(winter, Day(2031, 1, 2)));
+
+            // A one-day range lies in one year; a bound of 29 February falls on the 28th in other years.
+            Assert.Equal(Day(2031, 3, 5), Nearest(RepeatableDateRange(DayOfMonth.Day5, Month.March, DayOfMonth.Day5, Month.March), Day(2030, 12, 13)));
+            Assert.Equal(Day(2031, 2, 28), Nearest(RepeatableDateRange(DayOfMonth.Day29, Month.February, DayOfMonth.Day10, Month.March), Day(2031, 2, 20)));
+            // A range with one wildcard year takes that year from its other bound.
+            Assert.Equal(Day(2030, 12, 20), Nearest(DateRange(DayOfMonth.Day20, Month.December, Wildcard16bit, DayOfMonth.Day5, Month.January, 2031), Day(2030, 12, 13)));
+            // Days that February lacks are looked for in the months after it.
+            Assert.Equal(Day(2027, 3, 29), Nearest(DayAndWeek(DayOfWeek.Monday, WeekOfMonth.Days29to31, Month.Any), Day(2027, 2, 10)));
+            Assert.Equal(Day(2027, 3, 30), Nearest(DatePattern((DayOfWeek)Wildcard, DayOfMonth.Day30, Month.Any, Wildcard16bit), Day(2027, 1, 31)));
         }
 
         static T WithRawData<T>(T schedule, uint[] times, double[] values, object days) where T : ISchedule
@@ -56,10 +66,14 @@ namespace Tests
         [Fact]
         public void CalculatesWeeklyExceptionalAndCalendarSchedules()
         {
-            // Weekly: Monday 08:00 on at 1, off at 17:00; 2030-12-16 is a Monday.
+            // Weekly: Monday 08:00 on at 1, off at 17:00 local time; 2030-12-16 is a Monday.
             ISchedule weekly = WithRawData(new WeeklySchedule(), new uint[] { 61200, 28800 }, new[] { double.NaN, 1.0 }, null);
             var value = weekly.Calculate(Day(2030, 12, 16).AddHours(10));
-            Assert.Equal((1.0, Day(2030, 12, 16).AddHours(17)), (value.current, value.nextChange));
+            Assert.Equal((1.0, Day(2030, 12, 16).AddHours(16)), (value.current, value.nextChange));
+            // A change one second ahead is the next one.
+            ISchedule steps = WithRawData(new WeeklySchedule(), new uint[] { 28800, 28801 }, new[] { 1.0, 2.0 }, null);
+            value = steps.Calculate(Day(2030, 12, 16).AddHours(7));
+            Assert.Equal((1.0, Day(2030, 12, 16).AddHours(7).AddSeconds(1)), (value.current, value.nextChange));
 
             ISchedule christmas = WithRawData(new ExceptionalDays(), new uint[] { 28800, 43200 }, new[] { 5.0, double.NaN },
                 ((ISchedule)DatePattern((DayOfWeek)Wildcard, DayOfMonth.Day25, Month.December, Wildcard16bit)).ExtractRawData().daysDefinition);

@@ -43,14 +43,14 @@ namespace DeviceStandIn
 
         private ElementData ByPersistentId(object persistentId) => state.elements.First(element => element.persistentId == (ulong)persistentId);
 
-        /// <summary>SetOfTags (persistent id) holding Tag forms (namespace, name) each with its value; the device adds the flags.</summary>
+        /// <summary>SetOfTags (persistent id) holding Tag forms (namespace, name, flags) each with its value.</summary>
         private IEnumerable<SerializableForm> Tag(SerializableForm[] parameters)
         {
             // A tag already there under the same namespace and name is replaced.
             var element = ByPersistentId(parameters[0].data[0]);
             Untag(parameters);
             foreach (var tag in parameters[0].elements)
-                element.tagForms.Add(TagForm((string)tag.data[0], (string)tag.data[1], 0u, tag.elements.First()));
+                element.tagForms.Add(TagForm((string)tag.data[0], (string)tag.data[1], (uint)tag.data[2], tag.elements.First()));
             return new SerializableForm[0];
         }
 

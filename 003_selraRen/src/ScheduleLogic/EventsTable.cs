@@ -88,7 +88,7 @@ namespace ScheduleLogic
 		private int IndexOfNearestChange(uint secondsSinceStartOfWeek)
 		{
 			for (var i = 0; i < Count; ++i)
-				if (changeTimes[i] > secondsSinceStartOfWeek)
+				if (changeTimes[i] >= secondsSinceStartOfWeek)
 					return i;
 
 			var valueAtTheEndOfPeriod = values[Count - 1];

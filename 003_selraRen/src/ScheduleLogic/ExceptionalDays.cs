@@ -127,9 +127,10 @@ namespace ScheduleLogic
 				return DateTime.MinValue;
 
 			// The year fields are combined with bitwise AND, so this is false only when both years
-			// are the wildcard. A range with a single fixed year is treated as non-repeating.
+			// are the wildcard. A range with a single fixed year is treated as non-repeating, and
+			// its wildcard year is taken from the other bound.
 			if (IsNotRepeatableEveryYear())
-				return new DateTime(StartDateYear, (byte)StartDateMonthOfYear, (byte)StartDateDayOfMonth);
+				return new DateTime(StartDateYear != Wildcard16bit ? StartDateYear : EndDateYear - (IsWholeEventInOneYear() ? 0 : 1), (byte)StartDateMonthOfYear, (byte)StartDateDayOfMonth);
 
 			// For a range inside one year that already ended this year, the next occurrence starts
 			// next year.
@@ -164,7 +165,7 @@ namespace ScheduleLogic
 				return DateTime.MaxValue;
 
 			if (IsNotRepeatableEveryYear())
-				return new DateTime(EndDateYear, (byte)EndDateMonthOfYear, (byte)EndDateDayOfMonth);
+				return new DateTime(EndDateYear != Wildcard16bit ? EndDateYear : StartDateYear + (IsWholeEventInOneYear() ? 0 : 1), (byte)EndDateMonthOfYear, (byte)EndDateDayOfMonth);
 
 			// For a wrapping range that has already started this year, the end falls in the
 			// following year.
@@ -181,23 +182,25 @@ namespace ScheduleLogic
 		}
 
 
+		// A bound on a day that this year's month lacks, such as 29 February in a non-leap year,
+		// falls on the month's last day.
 		DateTime RepeatableEndInYear(int year)
 		{
-			return new DateTime(year, (byte)EndDateMonthOfYear, (byte)EndDateDayOfMonth);
+			return new DateTime(year, (byte)EndDateMonthOfYear, Math.Min((byte)EndDateDayOfMonth, DateTime.DaysInMonth(year, (byte)EndDateMonthOfYear)));
 		}
 
 
 		DateTime RepeatableStartInYear(int year)
 		{
-			return new DateTime(year, (byte)StartDateMonthOfYear, (byte)StartDateDayOfMonth);
+			return new DateTime(year, (byte)StartDateMonthOfYear, Math.Min((byte)StartDateDayOfMonth, DateTime.DaysInMonth(year, (byte)StartDateMonthOfYear)));
 		}
 
 
 		bool IsWholeEventInOneYear()
 		{
 			// 2024 is only a reference year to compare month and day. Being a leap year, it also
-			// accepts 29 February.
-			return RepeatableStartInYear(2024) < RepeatableEndInYear(2024);
+			// accepts 29 February. A range that starts and ends on the same day lies in one year.
+			return RepeatableStartInYear(2024) <= RepeatableEndInYear(2024);
 		}
 
 
@@ -305,7 +308,8 @@ namespace ScheduleLogic
 				default: day = sometime.Day; break;
 			}
 
-			return new DateTime(year, month, day);
+			// Days 29 to 31 of a month that has fewer days begin on the first day of the next month.
+			return new DateTime(year, month, 1).AddDays(day - 1);
 		}
 
 
@@ -468,6 +472,11 @@ namespace ScheduleLogic
 						break;
 
 					if (IsDateValid(someTime.Year, (byte)(someTime.Month + 1), StartDateDayOfMonth, out result))
+						break;
+
+					// A day that the next month lacks, such as 30 in February, is found in the month
+					// after it.
+					if (IsDateValid(someTime.Year, (byte)(someTime.Month + 2), StartDateDayOfMonth, out result))
 						break;
 
 					// No valid date was found, for example day 31 in a short month, so the search

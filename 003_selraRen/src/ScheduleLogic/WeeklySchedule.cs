@@ -28,11 +28,12 @@ namespace ScheduleLogic
 
 		ScheduleValue ISchedule.Calculate(DateTime now)
 		{
-			// Only the week start uses local time; now itself is subtracted as passed in.
-			var weekStart = StartOfTheWeek(Dependencies.LocalTime(now));
-			var secondsSinceWeekStart = now - weekStart;
+			// The time within the week is counted in local time, from the local week start.
+			var localNow = Dependencies.LocalTime(now);
+			var weekStart = StartOfTheWeek(localNow);
+			var secondsSinceWeekStart = localNow - weekStart;
 
-			// This corrects a local time shift that can push the elapsed time past one full week.
+			// Elapsed time of one full week or more wraps back into the week.
 			if (secondsSinceWeekStart >= ScheduleValue.weekLength)
 				secondsSinceWeekStart -= ScheduleValue.weekLength;
 

@@ -9,8 +9,8 @@ namespace selraRen
 	public static class NotationOfDynamicChoice
 	{
 		/// <summary>
-		/// The Id appears twice because the reader takes index 0 as the slot and index 1 as the
-		/// lexicon id.
+		/// The reader takes index 0 as the slot, a byte, and index 1 as the lexicon id; the slot is
+		/// written as 0.
 		/// </summary>
 		public static SerializableForm WithChoice(this SerializableForm.StaticExtensionAnchor _, Choice toBeSerialized, ulong persistentId = 0)
 		{
@@ -19,7 +19,7 @@ namespace selraRen
 
 			return new SerializableForm(DataMarker.DynamicChoice, new object[] 
 			{
-				toBeSerialized.Id, 
+				(byte)0,
 				toBeSerialized.Id,
 				toBeSerialized.DisplayNameForUnknownValue(),
 				valuesForNames, 

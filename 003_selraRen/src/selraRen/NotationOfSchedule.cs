@@ -19,10 +19,11 @@ namespace selraRen
 		public static SerializableForm WithSchedule (this SerializableForm.StaticExtensionAnchor e,
 													 ulong elementPersistentId, Model.Schedule toBeSerialized)
 		{
-			// Slots are 0 id, 1 change times, 2 values and 3 output type. Slot 3 is never written
-			// here, but ExtractSchedule requires it to be "Bool" or "Double".
+			// Slots are 0 id, 1 change times, 2 values and 3 output type, "Bool" or "Double" as
+			// ExtractSchedule requires.
 			SerializableForm serializableForm = new SerializableForm(ScheduleMarker, new object[4]);
 			serializableForm.data[0] = elementPersistentId;
+			serializableForm.data[3] = toBeSerialized.outputType == typeof(bool) ? "Bool" : "Double";
 			SerializeEvents(toBeSerialized.Weekly.Events(), WeekStart, out uint[] changeTimesInSeconds, 
 							out double[] weekdayValues);
 			serializableForm.data[1] = changeTimesInSeconds;
@@ -125,7 +126,7 @@ namespace selraRen
 			{ 
 				// Any fault while parsing, such as a bad cast or a short data array, is logged
 				// here and the method returns false.
-				Debug.LogError("failed to deserialize schedule data", exception);
+				Log.Error("failed to deserialize schedule data", exception);
 			}
 			return false;
 			

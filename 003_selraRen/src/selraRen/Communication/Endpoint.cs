@@ -24,8 +24,7 @@ namespace selraRen.Communication
     internal readonly bool isResponseDataExpected = true;
 
     /// <summary>
-    /// Remove is sent with the Unlink marker, and Transform has its own endpoint even though
-    /// Server.Transform does not use it.
+    /// Remove is sent with the Unlink marker.
     /// </summary>
     public static readonly Endpoint
       Authorize = new Endpoint(Method.Post, DataMarker.AuthorizationRequest, "Authorize", Timeout.Long),
@@ -76,12 +75,11 @@ namespace selraRen.Communication
       Transform = new Endpoint(Method.Post, DataMarker.ReorderExtensionRequest, "Extension/Transform");
 
     /// <summary>
-    /// Used when the device reports no endpoint list. The first entry is the number 3000, not an
-    /// endpoint name.
+    /// Used when the device reports no endpoint list.
     /// </summary>
     public readonly static string[] LegacyEndpoints = new string[]
     {
-      Timeout.Short.ToString(),    Connect.ToString(),       Logs.ToString(),         Poll.ToString(),
+      Authorize.ToString(),        Connect.ToString(),       Logs.ToString(),         Poll.ToString(),
       Schema.ToString(),           Subscribe.ToString(),     Unsubscribe.ToString(),  Invoke.ToString(),
       Add.ToString(),              Link.ToString(),          Remove.ToString(),       Rename.ToString(),
       Reorder.ToString(),          Move.ToString(),          Tree.ToString(),         Unlink.ToString(),

@@ -184,10 +184,7 @@ namespace selraRen.Communication
 
     public async Task<List<SerializableForm>> RemoveExtension(params SerializableForm[] extensionData) => await Perform(Endpoint.Shrink, extensionData);
 
-    /// <summary>
-    /// Sends through Endpoint.Extend, the same endpoint as AddExtension.
-    /// </summary>
-    public async Task<List<SerializableForm>> Transform(params SerializableForm[] newExtensionsOrder) => await Perform(Endpoint.Extend, newExtensionsOrder);
+    public async Task<List<SerializableForm>> Transform(params SerializableForm[] newExtensionsOrder) => await Perform(Endpoint.Transform, newExtensionsOrder);
 
     public async Task<List<SerializableForm>> Libraries() => await Perform(Endpoint.Libraries, null);
 

@@ -143,7 +143,7 @@ namespace selraRen.Internal {
             {
                 // Any fault, such as a missing form, mismatched array lengths or a short payload,
                 // is logged here and the method returns null.
-                Debug.LogError("failed to deserialize trend data", exception);
+                Log.Error("failed to deserialize trend data", exception);
             }
             return null;
         }

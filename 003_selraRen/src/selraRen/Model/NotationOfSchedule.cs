@@ -23,10 +23,11 @@ namespace selraRen.Model
 
         public static SerializableForm WithSchedule(this SerializableForm.StaticExtensionAnchor _, ulong elementPersistentId, Schedule toBeSerialized)
         {
-            // Slots: 0 is the element id, 1 is the change times and 2 is the values. Slot 3 is
-            // left null here.
+            // Slots: 0 is the element id, 1 is the change times, 2 is the values and 3 is the
+            // output type name that ExtractSchedule reads.
             var scheduleForm = new SerializableForm(DataMarker.Schedule, new object[4]);
             ((object[])scheduleForm.data)[0] = elementPersistentId;
+            ((object[])scheduleForm.data)[3] = toBeSerialized.outputType == typeof(bool) ? "Bool" : "Double";
             SerializeEvents(toBeSerialized.Weekly.Events(), WeekStart, out uint[] changeTimes, out double[] values);
 
             ((object[])scheduleForm.data)[1] = changeTimes;

@@ -32,9 +32,8 @@ namespace selraRen.Model {
             SerializableForm stored = new(Form.ElementMarker, new object[] { elementPersistentId }, new SerializableCollection());
 
             foreach (var tag in tags) {
-                // Written tag forms carry two data fields, namespace and name, while
-                // ExtractSingleTag only accepts three, the third being uint flags.
-                var formOfTag = new SerializableForm(Form.TagMarker, new object[] { tag.Namespace, tag.Name });
+                // Tag form data holds namespace, name and uint flags, as ExtractSingleTag reads them.
+                var formOfTag = new SerializableForm(Form.TagMarker, new object[] { tag.Namespace, tag.Name, (uint)tag.Properties });
 
                 formOfTag.elements = new SerializableCollection(new[] {
                     ValueForm(tag.Content)

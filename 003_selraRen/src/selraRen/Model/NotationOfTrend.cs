@@ -229,8 +229,7 @@ namespace selraRen.Model
                 {
                     case DataType.@bool:
                         // The payload is decoded by type. Any type not listed here, such as null,
-                        // unsigned, integer or failure, throws, and that makes the whole trend
-                        // extraction return null.
+                        // unsigned, integer or failure, gives NaN, which means no value.
                         value = BitConverter.ToBoolean(dataArray[index].data, 0) ? 1 : 0;
                         break;
                     case DataType.timeChange:
@@ -247,7 +246,8 @@ namespace selraRen.Model
                         value = BitConverter.ToUInt64(dataArray[index].data, 0);
                         break;
                     default:
-                        throw new InvalidCastException("Unsupported type");
+                        value = double.NaN;
+                        break;
                 }
                 return value;
             }

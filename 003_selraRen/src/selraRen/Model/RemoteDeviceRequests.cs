@@ -78,6 +78,13 @@ namespace selraRen.Model
                 Link(element, allElements, librariesCache);
             }
 
+            // Incoming links need the slots of both ends, so they are processed once every element
+            // has its slots, whatever the order of the tree.
+            foreach (Element element in allElements)
+            {
+                ProcessLinks(element, allElements);
+            }
+
             return allElements;
         }
 
@@ -101,10 +108,6 @@ namespace selraRen.Model
             toBeLinked.Children = FindChildren(toBeLinked.data, allElements);
             toBeLinked.Extenstions = FindExtensionsPrototypes(toBeLinked.data, libraries);
             toBeLinked.Slots = LinkSlots(toBeLinked);
-
-            // Incoming links need the slots of both ends, so they are processed last. A source
-            // element not yet linked may still have no slots, and such a link is only logged.
-            ProcessLinks(toBeLinked, allElements);
             return true;
         }
 
@@ -177,6 +180,14 @@ namespace selraRen.Model
         /// </summary>
         private static NeeSlot FindSlotInPrototypes(Element dataSource, int slotIndex)
         {
+            // A prototype or extension missing from the libraries is stored as null; a slot that
+            // falls to it, or after it, has no definition.
+            NeeSlot undefined = new NeeSlot(new NeeValue { attributes = new List<NeeAttribute>() });
+            if (dataSource.Prototype == null)
+            {
+                return undefined;
+            }
+
             if (slotIndex < dataSource.Prototype.Slots.Count)
             {
                 return dataSource.Prototype.Slots[slotIndex];
@@ -185,6 +196,11 @@ namespace selraRen.Model
             int slotAlreadyChecked = dataSource.Prototype.Slots.Count;
             foreach (ElementPrototype extension in dataSource.Extenstions)
             {
+                if (extension == null)
+                {
+                    return undefined;
+                }
+
                 if (slotIndex < extension.Slots.Count + slotAlreadyChecked)
                 {
                     return extension.Slots[slotIndex - slotAlreadyChecked];
@@ -405,7 +421,14 @@ namespace selraRen.Model
         private static bool ValidateResponse(Task<List<SerializableForm>> requestTask, out List<SerializableForm> responseData, [System.Runtime.CompilerServices.CallerMemberName] string callerName = "")
         {
             //must be complete due to multiple callers
-            requestTask.Wait();
+            try
+            {
+                requestTask.Wait();
+            }
+            catch (AggregateException)
+            {
+                // A faulted or cancelled task throws here; the checks below report it.
+            }
             responseData = null;
 
             if (requestTask.IsCanceled)

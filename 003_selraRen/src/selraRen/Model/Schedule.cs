@@ -62,7 +62,9 @@ namespace selraRen.Model {
             var soonestNextEvent = everyEvent.FirstOrDefault(someSchedule=> (someSchedule.Current()?.end ??  DateTime.MinValue) < endOfCurrent
                 )?.Current();
             var nearestDate = DateTime.MaxValue;
-            var nextEvent = everyEvent.FirstOrDefault(someSchedule => (someSchedule.Next()?.start ?? DateTime.MaxValue) < nearestDate
+            // The schedule whose next event starts soonest is taken; on a tie, the earlier in the list.
+            var nextEvent = everyEvent.OrderBy(someSchedule => someSchedule.Next()?.start ?? DateTime.MaxValue)
+                .FirstOrDefault(someSchedule => (someSchedule.Next()?.start ?? DateTime.MaxValue) < nearestDate
                 )?.Next();
 
             if (soonestNextEvent != null) {

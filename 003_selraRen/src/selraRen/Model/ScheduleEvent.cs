@@ -72,7 +72,7 @@ namespace selraRen.Model {
             return otherEvent != null &&
                 otherEvent.start == start &&
                 otherEvent.end == end &&
-                otherEvent.NumericValue == NumericValue;
+                otherEvent.NumericValue.Equals(NumericValue);
         }
 
         public override int GetHashCode() {

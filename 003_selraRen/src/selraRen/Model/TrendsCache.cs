@@ -59,7 +59,7 @@ namespace selraRen.Model
 
         void PatchTrend(string id, Trend trend)
         {
-            // An update with no series is ignored completely, including its LastSequenceNumber.
+            // An update with no series adds nothing but its LastSequenceNumber.
             if (trend.TrendSeries.Any())
             {
                 var toPatch = CachedTrends[id];
@@ -77,9 +77,9 @@ namespace selraRen.Model
                     PatchOldestSeriesAndPopFromArrivedData(toPatch, trend.TrendSeries);
                     AppendRemainingSeries(toPatch, trend.TrendSeries);
                 }
-
-                toPatch.LastSequenceNumber = trend.LastSequenceNumber; //in case arrived array is void of data, keep this updated
             }
+
+            CachedTrends[id].LastSequenceNumber = trend.LastSequenceNumber; //in case arrived array is void of data, keep this updated
         }
 
         void AddTrend(string id, Trend trend)

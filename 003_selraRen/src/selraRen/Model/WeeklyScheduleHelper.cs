@@ -42,14 +42,14 @@ namespace selraRen.Model {
         }
 
         /// <summary>
-        /// Stored events belong to the current week; each copy is moved by whole weeks from this
-        /// week's start to the week being built, and is kept when it overlaps the requested span.
+        /// Stored events share the week of the first one; each copy is moved by whole weeks from
+        /// that week's start to the week being built, and is kept when it overlaps the requested span.
         /// </summary>
         public static ScheduleEvent[] All(this WeeklySchedule self, DateTime noEarlierThan, DateTime noLaterThan) {
             List<ScheduleEvent> thisWeek = new List<ScheduleEvent>();
 
             var sunday = StartOfWeek(noEarlierThan);
-            var target = StartOfWeek(Now);
+            var target = StartOfWeek(Events(self).Count > 0 ? Events(self)[0].start : Now);
 
             while (sunday < noLaterThan) {
                 var difference = sunday - target;

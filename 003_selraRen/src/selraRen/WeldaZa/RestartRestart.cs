@@ -43,14 +43,14 @@ namespace selraRen.WeldaZa
 
             Task<bool> result = InvokeRequest.InvokeRemoteAction(self.device, restart, device);
 
-            // Without both credentials the caller gets the action's own result; with them, the
-            // action's result is never awaited and the outcome is decided by reconnecting.
+            // Without both credentials the caller gets the action's own result; with them, a
+            // successful action is followed by reconnecting, which decides the outcome.
             if (string.IsNullOrEmpty(username) || string.IsNullOrEmpty(password))
             {
                 return await result;
             }
 
-            return await self.Reconnect(username, password, timeoutInSeconds);
+            return await result && await self.Reconnect(username, password, timeoutInSeconds);
         }
 
         /// <summary>
