@@ -113,10 +113,15 @@ namespace Tests
             Assert.Same(first, filter.EntitySuggestions("mot"));
             Assert.Equal(new[] { "Motor" }, Names(first));
 
+            // Adding or removing an entity leaves each cached list as a fresh search would give it.
+            filter.EntitySuggestions("MOT");
             filter.AddEntity(5, "motorboat", "Motorboat", new List<string>());
-            Assert.Equal(new[] { "Motor", "Motorboat" }, Names(filter.EntitySuggestions("mot")));
+            Assert.Equal(new[] { "Motor", "Motorbike", "Motorboat" }, Names(filter.EntitySuggestions("mot")));
+            Assert.Equal(new[] { "Motor", "Motorbike", "Motorboat" }, Names(filter.EntitySuggestions("MOT")));
             filter.RemoveEntity("Motor");
-            Assert.Equal(new[] { "Motorboat" }, Names(filter.EntitySuggestions("mot")));
+            Assert.Equal(new[] { "Motorbike", "Motorboat" }, Names(filter.EntitySuggestions("MOT")));
+            filter.RemoveEntity(5u);
+            Assert.Equal(new[] { "Motorbike" }, Names(filter.EntitySuggestions("mot")));
         }
 
         [Fact]

@@ -290,24 +290,26 @@ namespace SearchFilter
             dataSet.entities.Add(entity);
             if (settings.cacheResults)
             {
-                // Cached lists are patched with a case-sensitive substring test, whatever
-                // algorithm built them, so an edit-distance-only match is not added.
+                // Each cached list is worked out again by the current algorithm, so it holds what a
+                // fresh search would, in the same order.
                 foreach (var cachedResult in settings.cachedResults)
                 {
-                    var mergedKeyword = entity.keywords.Concat(new List<string> { entity.name, entity.displayName });
-                    // The entity is appended to the end of the cached list, ignoring the distance
-                    // order the algorithm produced.
-                    if (mergedKeyword.Any(keyword => keyword.Contains(cachedResult.Key)))
-                        cachedResult.Value.Add(entity);
+                    var refreshed = settings.filteringEntitiesAlgorithm(dataSet.entities, cachedResult.Key);
+                    cachedResult.Value.Clear();
+                    cachedResult.Value.AddRange(refreshed);
                 }
             }
         }
 
         internal void RemoveEntity(Entity entity)
         {
-            // The cache is not updated here, unlike removal by name, so cached lists can still
-            // hold this entity.
             dataSet.entities.Remove(entity);
+            // Every cached list that holds the entity lets it go too.
+            if (settings.cacheResults)
+            {
+                foreach (var cachedResult in settings.cachedResults.Values)
+                    cachedResult.Remove(entity);
+            }
         }
 
         internal void RemoveEntity(uint id)
@@ -330,11 +332,9 @@ namespace SearchFilter
                 dataSet.entities.Remove(entityToBeRemoved);
                 if (settings.cacheResults)
                 {
-                    var mergedKeywords = entityToBeRemoved.keywords.Concat(new List<string>
-                        { entityToBeRemoved.name, entityToBeRemoved.displayName });
-                    // For all cachedResults with some entities inside, for all the entityKeywords, if the key of the entry is contained in the entityKeywords, remove the entity from the cachedResult
+                    // For all cachedResults that hold the entity, whatever algorithm matched it, remove the entity from the cachedResult
                     settings.cachedResults
-                        .Where(cachedResult => mergedKeywords.Any(keyword => keyword.Contains(cachedResult.Key))).ToList()
+                        .Where(cachedResult => cachedResult.Value.Contains(entityToBeRemoved)).ToList()
                         .ForEach(cachedResult => cachedResult.Value.Remove(entityToBeRemoved));
                 }
             }
