@@ -62,9 +62,9 @@ namespace Tests
             Assert.Equal(new Version(2, 1, 0, 7), parser.GetAssemblyVersion());
             var reference = Assert.Single(parser.GetAssemblyReferences());
             Assert.Equal(("mscorlib", new Version(1, 17, 11, 0)), (reference.Name, reference.Version));
-            Assert.Equal(new[] { "System.Object", "System.ObjectInner" }, parser.GetTypeReferences().Select(t => t.Name));
+            Assert.Equal(new[] { "System.Object", "System.Object.Inner" }, parser.GetTypeReferences().Select(t => t.Name));
             Assert.Equal("System.Object.Length", Assert.Single(parser.GetFieldReferences()).Name);
-            Assert.Equal("System.ObjectInner.ToString", Assert.Single(parser.GetMethodReferences()).Name);
+            Assert.Equal("System.Object.Inner.ToString", Assert.Single(parser.GetMethodReferences()).Name);
 
             var types = parser.GetTypeDefinitions();
             Assert.Contains(types, t => t.Name == "Robot.Arm.Grip");

@@ -388,8 +388,8 @@ namespace PEUtilities
                     int typeReferenceIndex = token & 0x7fff;
 
                     var typeReference = typeReferences[typeReferenceIndex];
-                    // Names are joined here without separating dots.
-                    typeReferences.Add(new TypeReference(typeReference.Name + nameSpace + name));
+                    // As for nested definitions, the encloser's full name and the name are joined by a dot.
+                    typeReferences.Add(new TypeReference($"{typeReference.Name}.{name}"));
                 }
                 else
                 {
