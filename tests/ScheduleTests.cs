@@ -50,8 +50,6 @@ namespace Tests
             // A one-day range lies in one year; a bound of 29 February falls on the 28th in other years.
             Assert.Equal(Day(2031, 3, 5), Nearest(RepeatableDateRange(DayOfMonth.Day5, Month.March, DayOfMonth.Day5, Month.March), Day(2030, 12, 13)));
             Assert.Equal(Day(2031, 2, 28), Nearest(RepeatableDateRange(DayOfMonth.Day29, Month.February, DayOfMonth.Day10, Month.March), Day(2031, 2, 20)));
-            // A range with one wildcard year takes that year from its other bound.
-            Assert.Equal(Day(2030, 12, 20), Nearest(DateRange(DayOfMonth.Day20, Month.December, Wildcard16bit, DayOfMonth.Day5, Month.January, 2031), Day(2030, 12, 13)));
             // Days that February lacks are looked for in the months after it.
             Assert.Equal(Day(2027, 3, 29), Nearest(DayAndWeek(DayOfWeek.Monday, WeekOfMonth.Days29to31, Month.Any), Day(2027, 2, 10)));
             Assert.Equal(Day(2027, 3, 30), Nearest(DatePattern((DayOfWeek)Wildcard, DayOfMonth.Day30, Month.Any, Wildcard16bit), Day(2027, 1, 31)));

@@ -54,7 +54,7 @@ namespace selraRen
 			// always editable.
 			bool IsEditable(string lexiconId)
 			{
-				if (!lexiconId.Contains("labels"))
+				if (lexiconId?.Contains("labels") != true)
 					return true;
 
 				if (form.data.Length < 7)

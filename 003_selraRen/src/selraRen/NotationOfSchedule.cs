@@ -62,8 +62,8 @@ namespace selraRen
 				if (i >= events.Count - 1)
 				{
 					// A NaN value marks a return to the default value. A trailing NaN is only
-					// written when the last event ends before the end of the week.
-					if (item.end < startOfPeriod + TimeSpan.FromDays(7)) // special out of week -> revert value
+					// written when the last event ends before the end of its period, a day or a week.
+					if (item.end < startOfPeriod + TimeSpan.FromDays(periodStart == DayStart ? 1 : 7)) // special out of week -> revert value
 						changes.Add((atTime: item.end - startOfPeriod, toValue: double.NaN));
 					break;
 				}

@@ -55,9 +55,8 @@ namespace selraRen.Communication
       pending.Kill();
 
       sharedHttpClient.Dispose();
-      // Clearing the ID does not clear IsConnected, so a killed session can still report itself as
-      // connected.
-      ID = Guid.Empty;
+      // Clearing the ID clears IsConnected too.
+      SetId(Guid.Empty);
 
       IsDisposed = true;
     }

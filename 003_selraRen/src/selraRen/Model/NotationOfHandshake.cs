@@ -112,9 +112,8 @@ namespace selraRen.Model
 
 
         /// <summary>
-        /// First throws when the list has no ServerIdentification form; only a null list gives the
-        /// empty array.
+        /// A null list, or one with no ServerIdentification form, gives the empty array.
         /// </summary>
-        static object[] VeltenoData(this List<SerializableForm> fromSerializedData) => ((fromSerializedData?.Where(serialized => serialized.marker == DataMarker.GuidData))?.First())?.data ?? new object[0];
+        static object[] VeltenoData(this List<SerializableForm> fromSerializedData) => ((fromSerializedData?.Where(serialized => serialized.marker == DataMarker.GuidData))?.FirstOrDefault())?.data ?? new object[0];
     }
 }

@@ -71,9 +71,9 @@ namespace selraRen.Model
 
                 if (index >= events.Count - 1)
                 {
-                    // The end check always compares against seven days, even when the period start
-                    // is a day start.
-                    if (scheduleEvent.end < periodStartTime + TimeSpan.FromDays(7))
+                    // The end is compared with the end of the period: a day for special events, a
+                    // week otherwise.
+                    if (scheduleEvent.end < periodStartTime + TimeSpan.FromDays(periodStart == DayStart ? 1 : 7))
                     {
                         changeValues.Add((scheduleEvent.end - periodStartTime, double.NaN));
                     }

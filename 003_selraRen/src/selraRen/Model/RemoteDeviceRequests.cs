@@ -37,10 +37,9 @@ namespace selraRen.Model
 
         private List<SerializableForm> ExtractElementsForms(List<SerializableForm> treeData)
         {
-            // Only the first form is considered; when it is not a BeginElements marker the result
-            // is empty and ReadApplication reports failure. An empty tree makes FirstOrDefault
-            // return null, and reading its marker then throws.
-            return treeData.FirstOrDefault().marker != DataMarker.TreeData ? new List<SerializableForm>() : Helper.ToList(treeData.FirstOrDefault().elements);
+            // Only the first form is considered; when it is not a BeginElements marker, or there is
+            // no form, the result is empty and ReadApplication reports failure.
+            return treeData?.FirstOrDefault()?.marker != DataMarker.TreeData ? new List<SerializableForm>() : Helper.ToList(treeData.FirstOrDefault().elements);
         }
 
         private bool ValidateElementsCache(List<SerializableForm> initialData)
@@ -501,11 +500,11 @@ namespace selraRen.Model
             SerializableForm form = new SerializableForm(DataMarker.TrendData, new object[] { id, startSeq }, null);
             List<SerializableForm> response = await Remote.GetTrend(form);
             Trend recievedTrend = response != null ? NotationOfTrend.ExtractTrend(response) : null;
-            // A missing or unparsable response caches an empty trend instead of null, so the
-            // method returns true even then.
+            // A missing or unparsable response caches an empty trend instead of null, and the
+            // method returns false.
             Trend trendData = recievedTrend ?? Trend.EmptyTrend();
             Cache.Trends.AddOrUpdate(id, trendData);
-            return trendData != null;
+            return recievedTrend != null;
         }
 
         public async Task<bool> EraseAndFlushTrendData(string id, long upToTimestamp)

@@ -19,13 +19,13 @@ namespace selraRen.Model {
 
         /// <summary>
         /// Two trends are equal only when their series match in order and their sequence number and
-        /// Guid give the same hash.
+        /// Guid are the same.
         /// </summary>
         public override bool Equals(object something) {
             var otherTrend = something as Trend;
             return otherTrend != null &&
                 TrendSeries.SequenceEqual(otherTrend.TrendSeries) &&
-                GetHashCode() == otherTrend.GetHashCode();
+                LastSequenceNumber == otherTrend.LastSequenceNumber && Guid == otherTrend.Guid;
         }
 
         public override int GetHashCode() {

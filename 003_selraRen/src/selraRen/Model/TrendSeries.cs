@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace selraRen.Model
 {
@@ -11,8 +12,8 @@ namespace selraRen.Model
         public bool HasBacnetStatus { get; set; }
         public bool HasTimeChanged { get; set; }
         /// <summary>
-        /// Two samples are equal whenever their combined hash codes match, so equality rests on
-        /// sequence number, time stamp and value only; the two status flags never take part.
+        /// Equality rests on sequence number, time stamp and value only; the two status flags never
+        /// take part.
         /// </summary>
         public override bool Equals(object obj)
         {
@@ -21,7 +22,7 @@ namespace selraRen.Model
             {
                 return false;
             }
-            return GetHashCode() == sample.GetHashCode();
+            return SequenceNumber == sample.SequenceNumber && TimeStamp == sample.TimeStamp && Value.Equals(sample.Value);
         }
 
         public override int GetHashCode()
@@ -47,8 +48,8 @@ namespace selraRen.Model
         }
 
         /// <summary>
-        /// Series equality compares only the order-sensitive hash of their samples, so the same
-        /// samples in another order count as a different series.
+        /// Series equality compares their samples in order, so the same samples in another order
+        /// count as a different series.
         /// </summary>
         public override bool Equals(object obj)
         {
@@ -57,7 +58,7 @@ namespace selraRen.Model
             {
                 return false;
             }
-            return GetHashCode() == series.GetHashCode();
+            return Samples.SequenceEqual(series.Samples);
         }
 
         public override int GetHashCode()
