@@ -327,17 +327,7 @@ namespace SearchFilter
             if (entityToBeRemoved == null)
                 entityToBeRemoved = dataSet.entities.FirstOrDefault(entity => entity.displayName == name);
             if (entityToBeRemoved != null)
-            {
-                // this is executed only once
-                dataSet.entities.Remove(entityToBeRemoved);
-                if (settings.cacheResults)
-                {
-                    // For all cachedResults that hold the entity, whatever algorithm matched it, remove the entity from the cachedResult
-                    settings.cachedResults
-                        .Where(cachedResult => cachedResult.Value.Contains(entityToBeRemoved)).ToList()
-                        .ForEach(cachedResult => cachedResult.Value.Remove(entityToBeRemoved));
-                }
-            }
+                RemoveEntity(entityToBeRemoved);
         }
 
         #endregion
