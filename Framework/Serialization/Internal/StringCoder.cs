@@ -31,22 +31,22 @@ internal static class StringCoder {
 
 		// The assembly that defines Array is the core library of whichever runtime is loaded, so
 		// its full name tells which platform the code runs on.
-		Assembly mSCorLib = Assembly.GetAssembly(typeof(Array));
-		string[] dirtyShortName = mSCorLib.FullName.Split(new char[] { ',' });
+		Assembly coreLibrary = Assembly.GetAssembly(typeof(Array));
+		string[] fullNameParts = coreLibrary.FullName.Split(new char[] { ',' });
 		// A full assembly name splits on commas into name, version, culture and key token, so more
 		// than two parts means the name carries a version.
-		bool isCoreFramework = dirtyShortName.Length > 2;
+		bool isCoreFramework = fullNameParts.Length > 2;
 		bool isDotNetCoreFramework = false;
 		if (isCoreFramework) {
 			// Takes the text after '=' in the version part, which begins with a space, so [1] is
 			// the first digit; the test is whether that digit's character code is at least '.'.
-			isDotNetCoreFramework = dirtyShortName[1].Split(new char[] { '=' })[1][1] >= '.';    // NOTE: Yes, "[1][1]" is correct here, because index 0 takes the "3" out of "3.0.0.0"
+			isDotNetCoreFramework = fullNameParts[1].Split(new char[] { '=' })[1][1] >= '.';    // NOTE: Yes, "[1][1]" is correct here, because index 0 takes the "3" out of "3.0.0.0"
 		}
 
 		if (isDotNetCoreFramework) {            // .NET Core method
 			// Resolved by name through reflection so the same binary does not bind to UTF8Encoding
 			// members at compile time on either runtime.
-			Type utf8EncoderType = mSCorLib.GetType("System.Text.UTF8Encoding");
+			Type utf8EncoderType = coreLibrary.GetType("System.Text.UTF8Encoding");
 			object coderInstance = utf8EncoderType.GetConstructor(new Type[] { }).Invoke(new object[] { });
 
 			MethodInfo encodeMethod = utf8EncoderType.GetMethod(
