@@ -1,58 +1,81 @@
 using System;
-using System.Collections.Generic;
-using Framework.Serialization;
+using System.Linq;
 
 namespace selraRen.Model
 {
-    using Extension = SerializableForm.StaticExtensionAnchor;
+	/// <summary>
+	/// Data structure that manages NEE entries 
+	/// as they are read and written in SelraRen .iF files
+	/// </summary>
+	public class NeeAttribute {
+		/// <summary>
+		/// The data associated with this attribute
+		/// </summary>
+		private readonly WriteableAttribute data;
 
-    public class WriteableAttribute
-    {
-        public string name;
-        public object value;
-        public Type   typeOfValue;
-    }
+		/// <summary>
+		/// Name of the attribute
+		/// </summary>
+		public string Name
+		{
+			get 
+			{
+				return data.name;
+			}
+		}
 
-    internal static class NotationOfAttribute
-    {
-        /// <summary>
-        /// Any malformed input, including null or a non-array, yields an empty array rather than a
-        /// partial list.
-        /// </summary>
-        internal static NeeAttribute[] ExtractAttributes(object data)
-        {
-            try { return TryParse(data); }
-            catch (Exception)
-            {
-                return new NeeAttribute[0];
-            }
-        }
+		/// <summary>
+		/// Return the attribute's value as an object
+		/// </summary>
+		public object ValueObject
+		{
+			get
+			{
+				return data.value;
+			}
+		}
 
-        private static NeeAttribute[] TryParse(object data)
-        {
-            List<NeeAttribute> attributes = new List<NeeAttribute>();
-            foreach (object attribute in data as object[])
-            {
-                attributes.Add(Extract(attribute));
-            }
+		/// <summary>
+		/// What type the value of this attribute is
+		/// </summary>
+		public Type ValueType
+		{
+			get 
+			{
+				// Throws NullReferenceException when the value is null; ValueObject and Value<T>
+				// do not.
+				return data.value.GetType();
+			}
+		}
 
-            return attributes.ToArray();
-        }
+		/// <summary>
+		/// Return this attribute's value as a strong type
+		/// </summary>
+		/// <typeparam name="T">The type to coerce the value into</typeparam>
+		public T Value<T>() {
+			// A null value or one of another type yields default(T) instead of throwing, so
+			// callers cannot tell a missing value from a real default such as 0 or false.
+			if (!(data.value is T)) {
+				return default(T);
+			}
 
-        /// <summary>
-        /// Each entry must be an array of at least three items; a null name or a short array throws
-        /// and empties the whole result.
-        /// </summary>
-        private static NeeAttribute Extract(object info)
-        {
-            // object[] { type, name, value }
-            object[] part = (object[])info;
-            return new NeeAttribute(new WriteableAttribute
-                                    {
-                                        typeOfValue = part[0] as Type,
-                                        name        = part[1].ToString(),
-                                        value       = part[2],
-                                    });
-        }
-    }
+			return (T)data.value;
+		}
+
+		/// <summary>
+		/// Construct an attribute instance from raw data
+		/// </summary>
+		public NeeAttribute(WriteableAttribute withData) {
+			this.data = withData;
+		}
+
+		/// <summary>
+		/// Produce a string representation of this attribute
+		/// </summary>
+		public override string ToString()
+		{
+			// A null value prints as empty parentheses, e.g. "Width()".
+			return string.Format("{0}({1})", Name, ValueObject);
+		}
+	}
 }

@@ -16,16 +16,4 @@ namespace selraRen.Model
         [System.ComponentModel.Description("P")]
         Persistent = 0x4,
     }
-
-    /// <summary>
-    /// Link endpoints pair a ushort element id with a byte slot index, so each element has at most
-    /// 256 slots.
-    /// </summary>
-    public struct WriteableLinkData
-    {
-        public ushort sourceElementId;
-        public byte sourceSlotIndex;
-        public ushort targetElementId;
-        public byte targetSlotIndex;
-    }
 }
