@@ -134,11 +134,11 @@ namespace ScheduleLogic
 			// The element must be an object[] of boxed uint; any other shape throws, and the
 			// callers catch it.
 			var wrappedData = wrapper as Object[];
-			var strings = new uint[wrappedData.Length];
-			for (var s = 0; s < strings.Length; s++)
-				strings[s] = (uint)wrappedData[s];
+			var uints = new uint[wrappedData.Length];
+			for (var s = 0; s < uints.Length; s++)
+				uints[s] = (uint)wrappedData[s];
 
-			return strings;
+			return uints;
 		}
 
 		private static double[] ExtractDoubles(object wrapper)

@@ -14,7 +14,7 @@ namespace ScheduleLogic
 				return;
 
 			var objects = new uint[changeTimes.Length][];
-			var values_ = (double[])values.Clone();
+			var unsortedValues = (double[])values.Clone();
 			for (var i = 0; i < changeTimes.Length; ++i)
 				objects[i] = new uint[] { (uint)i, changeTimes[i] };
 			var array = objects;
@@ -23,7 +23,7 @@ namespace ScheduleLogic
 			{
 				changeTimes[i] = array[i][1];
 				// Reads from a clone, because values is being overwritten in the same loop.
-				values[i] = values_[array[i][0]];
+				values[i] = unsortedValues[array[i][0]];
 			}
 		}
 
@@ -49,7 +49,7 @@ namespace ScheduleLogic
 			}
 
 			int mid = arr_length / 2;
-			var @left = new Object[mid];
+			var left = new Object[mid];
 			var right = new Object[arr_length - mid];
 
 			int right_index = 0;
@@ -66,7 +66,7 @@ namespace ScheduleLogic
 				}
 			}
 
-			MergeSort(@left);
+			MergeSort(left);
 			MergeSort(right);
 			Merge(left, right, array);
 		}

@@ -38,14 +38,14 @@ namespace selraRen
 		public static SerializableForm Copy (this SerializableForm original)
 			=> Copy(new[] { original })[0];
 
-		public static List<SerializableForm> Copy(this List<SerializableForm> oringal)
-			=> Copy(oringal.ToArray()).ToList();
+		public static List<SerializableForm> Copy(this List<SerializableForm> original)
+			=> Copy(original.ToArray()).ToList();
 
 		/// <summary>
 		/// Makes a deep copy by a serialize and deserialize round trip.
 		/// </summary>
-		public static SerializableForm[] Copy(this SerializableForm[] oringal)
-			=> new SerializableCollection(oringal).Serialize().Deserialize().ToArray();
+		public static SerializableForm[] Copy(this SerializableForm[] original)
+			=> new SerializableCollection(original).Serialize().Deserialize().ToArray();
 
 		internal static bool IsTimeout(this System.Exception error)
 		{

@@ -45,7 +45,7 @@ namespace selraRen
 			return serializableForm;
 		}
 
-		private static void SerializeEvents(List<ScheduleEvent> events, StardDateFunction periodStart, 
+		private static void SerializeEvents(List<ScheduleEvent> events, StartDateFunction periodStart, 
 											out uint[] changeTimes, out double[] values)
 		{
 			List<(TimeSpan atTime, double toValue)> changes = new List<(TimeSpan atTime, double toValue)>();
@@ -82,9 +82,9 @@ namespace selraRen
 			values		= changes.Select(change => change.toValue).ToArray();
 		}
 
-		private static StardDateFunction WeekStart = (someTime) => 
+		private static StartDateFunction WeekStart = (someTime) => 
 			WeeklyScheduleHelper.StartOfWeek(someTime);
-		private static StardDateFunction DayStart = (someTime) => 
+		private static StartDateFunction DayStart = (someTime) => 
 			someTime.Date;
 		
 		#endregion
@@ -226,7 +226,7 @@ namespace selraRen
 			return found.ToArray();
 		}
 		
-		private delegate DateTime StardDateFunction (DateTime insidePeriod);
+		private delegate DateTime StartDateFunction (DateTime insidePeriod);
 
 		#endregion
 		

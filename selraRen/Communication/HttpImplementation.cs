@@ -46,15 +46,15 @@ namespace selraRen.Communication
 
       HttpRequestMessage createRequest()
       {
-        var httpWebRequestFactory = WebRequest.Create(new Uri(session.target.Address?.ToString() + next.endpoint.address)) as HttpWebRequest;
-        httpWebRequestFactory.Method = next.endpoint.method.ToString().ToUpper();
+        var httpWebRequest = WebRequest.Create(new Uri(session.target.Address?.ToString() + next.endpoint.address)) as HttpWebRequest;
+        httpWebRequest.Method = next.endpoint.method.ToString().ToUpper();
 
         // The request is built through HttpWebRequest only to resolve the URI; its method and
         // headers are never sent. The message is always POST.
         if (session.ID != Guid.Empty)
-          httpWebRequestFactory.Headers.Add(selraRen.Communication.Headers.sessionId, session.ID.ToString());
+          httpWebRequest.Headers.Add(selraRen.Communication.Headers.sessionId, session.ID.ToString());
 
-        HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, httpWebRequestFactory.RequestUri.ToString());
+        HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, httpWebRequest.RequestUri.ToString());
         // The session header is always sent, holding an empty GUID before authorization.
         request.Headers.Add(selraRen.Communication.Headers.sessionId, session.ID.ToString());
 

@@ -23,13 +23,13 @@ namespace selraRen.Model
         /// </summary>
         public bool FindElement(out Element found, ElementPrototype ofType, string name = null)
         {
-            foreach (Element android in _application)
+            foreach (Element element in _application)
             {
-                if (android.Prototype.Equals(ofType))
+                if (element.Prototype.Equals(ofType))
                 {
-                    if (name == null || android.Name == name)
+                    if (name == null || element.Name == name)
                     {
-                        found = android;
+                        found = element;
                         return true;
                     }
                 }
@@ -44,11 +44,11 @@ namespace selraRen.Model
         /// </summary>
         public bool FindPrototype(out ElementPrototype found, string className, string libraryName = null)
         {
-            foreach (Library android in Schema.Libraries)
+            foreach (Library library in Schema.Libraries)
             {
-                if (libraryName == null || libraryName == android.Name)
+                if (libraryName == null || libraryName == library.Name)
                 {
-                    foreach (ElementPrototype item in android.Content())
+                    foreach (ElementPrototype item in library.Content())
                     {
                         if (item.ClassName == className)
                         {

@@ -30,9 +30,9 @@ namespace selraRen.Model
         {
             List<NeeAction> result = new List<NeeAction>();
             result.AddRange(Prototype.Actions);
-            foreach (ElementPrototype extenstion in Extenstions)
+            foreach (ElementPrototype extension in Extenstions)
             {
-                result.AddRange(extenstion.Actions);
+                result.AddRange(extension.Actions);
             }
 
             return result;

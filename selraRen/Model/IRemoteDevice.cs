@@ -56,10 +56,7 @@ namespace selraRen.Model
 
         Task<bool> ReadSchema();
 
-        /// <summary>
-        /// The parameter name matches AddTags, but these tags are removed.
-        /// </summary>
-        Task<bool> RemoveTags(ulong elementPersistentId, params Tag[] toBeAdded);
+        Task<bool> RemoveTags(ulong elementPersistentId, params Tag[] toBeRemoved);
 
         ReadOnlyCollection<string> SupportedEndpoints();
 

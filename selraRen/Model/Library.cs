@@ -11,7 +11,7 @@ namespace selraRen.Model
         LibraryInfo writeable;
 
         public string Name => writeable.name;
-        public string NameUsedInAddRequest => writeable.uglyName;
+        public string NameUsedInAddRequest => writeable.nameUsedInAddRequest;
         public Version Version => writeable.version;
         public bool ShouldBeVisible => writeable.shouldBeVisible;
         public bool IsDeliveredWithSystem => writeable.isPartOfMainPackage;
@@ -31,13 +31,13 @@ namespace selraRen.Model
         /// <summary>
         /// Elements belong to this library when their AssemblyName equals Name exactly.
         /// </summary>
-        public IEnumerable<ElementPrototype> Content() => dataStore.Elements.Where(anything => anything.AssemblyName == Name);
+        public IEnumerable<ElementPrototype> Content() => dataStore.Elements.Where(prototype => prototype.AssemblyName == Name);
 
         /// <summary>
         /// The first element with this id in one of the given categories wins. Passing no category
         /// never matches, so the result is null.
         /// </summary>
-        internal ElementPrototype FindPrototypeWithId(ushort id, params ElementPrototype.Kind[] ofCategory) => dataStore.Elements.FirstOrDefault(anything => anything.Id == id && ofCategory.Contains(anything.Category));
+        internal ElementPrototype FindPrototypeWithId(ushort id, params ElementPrototype.Kind[] ofCategory) => dataStore.Elements.FirstOrDefault(prototype => prototype.Id == id && ofCategory.Contains(prototype.Category));
 
         public override string ToString() => $"{Name}[visible: {ShouldBeVisible}]: {Version} ";
     }
@@ -48,7 +48,7 @@ namespace selraRen.Model
         internal Version version;
         internal bool shouldBeVisible;
         internal bool isPartOfMainPackage;
-        internal string uglyName;
+        internal string nameUsedInAddRequest;
 
         /// <summary>
         /// These names are stored in lower case to match the ToLower in TryParseLibrary.
@@ -92,7 +92,7 @@ namespace selraRen.Model
             string[] names = data.data[0].ToString().Split(',');
             LibraryInfo library = new LibraryInfo();
             
-            library.uglyName = data.data[0].ToString();
+            library.nameUsedInAddRequest = data.data[0].ToString();
             library.shouldBeVisible = Convert.ToBoolean(data.data[1]);
             library.name = names[0].Trim();
             library.version = Version.Parse(names[1].Split('=').Last().Trim());

@@ -6,7 +6,7 @@ namespace selraRen.Model {
         /// Data is the new parent first, then the components to move in the order given; with no
         /// components it holds only the parent.
         /// </summary>
-        public static SerializableForm Move(this SerializableForm.StaticExtensionAnchor @as, ushort newParent, params ushort[] componentToMove) {
+        public static SerializableForm Move(this SerializableForm.StaticExtensionAnchor _, ushort newParent, params ushort[] componentToMove) {
             object[] parameter = new object[1+componentToMove.Length];
             parameter[0] = newParent;
 

@@ -50,15 +50,15 @@ namespace selraRen.Model
         /// </summary>
         public static bool Contains<T> (this IReadOnlyList<NeeAttribute> self, string withName, out T value)
         {
-            NeeAttribute founded = self.FirstOrDefault(mod => mod.Name.ToLower() == withName.ToLower());
+            NeeAttribute found = self.FirstOrDefault(attribute => attribute.Name.ToLower() == withName.ToLower());
 
-            if (founded == null)
+            if (found == null)
             {
                 value = default;
                 return false;
             }
 
-            value = (T) founded.ValueObject;
+            value = (T) found.ValueObject;
             return true;
         }
 
@@ -103,9 +103,9 @@ namespace selraRen.Model
         /// </summary>
         public static bool MaxValue (this List<NeeAttribute> self, out double maxValue)
         {
-            if (self.Contains(NeeFacet.MaxValue, out double foundedMax))
+            if (self.Contains(NeeFacet.MaxValue, out double foundMax))
             {
-                maxValue = foundedMax;
+                maxValue = foundMax;
                 return true;
             }
 
@@ -118,9 +118,9 @@ namespace selraRen.Model
         /// </summary>
         public static bool MinValue (this List<NeeAttribute> self, out double minValue)
         {
-            if (self.Contains(NeeFacet.MinValue, out double foundedMin))
+            if (self.Contains(NeeFacet.MinValue, out double foundMin))
             {
-                minValue = foundedMin;
+                minValue = foundMin;
                 return true;
             }
 

@@ -121,9 +121,9 @@ namespace selraRen.Model
                         continue;
                     }
 
-                    if (NotationOfDynamicChoice.ExtractDynamicChoice(untypedOptional, out Choice action))
+                    if (NotationOfDynamicChoice.ExtractDynamicChoice(untypedOptional, out Choice choice))
                     {
-                        optionals.Add(action);
+                        optionals.Add(choice);
                     }
                 }
             }

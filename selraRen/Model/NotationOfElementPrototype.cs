@@ -84,7 +84,7 @@ namespace selraRen.Model
         /// The name is split at the last dot. For "A.B.C", the class is "C" and the namespace is
         /// "A.B". A name with no dot makes Substring throw.
         /// </summary>
-        static (string className, string assemblyName, string libraryNameUsedForAddRequest) ParseClassAndNamespace(object info, List<Library> knowLibraries)
+        static (string className, string assemblyName, string libraryNameUsedForAddRequest) ParseClassAndNamespace(object info, List<Library> knownLibraries)
         {
             string fullNamespaceWithClass = info.ToString();
             string onlyClassName = fullNamespaceWithClass.Split('.').Last();
@@ -92,7 +92,7 @@ namespace selraRen.Model
 
             // This is a substring match and the first library in list order wins. A library whose
             // name is contained in another library's name can be picked by mistake.
-            Library library = knowLibraries.FirstOrDefault(lib => namespaceName.Contains(lib.Name));
+            Library library = knownLibraries.FirstOrDefault(lib => namespaceName.Contains(lib.Name));
             string libraryNameUsedForAddRequest = "";
             if (library != null)
             {

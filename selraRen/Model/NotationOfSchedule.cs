@@ -12,14 +12,14 @@ namespace selraRen.Model
     /// </summary>
     public static class NotationOfSchedule
     {
-        private delegate DateTime StardDateFunction(DateTime insidePeriod);
+        private delegate DateTime StartDateFunction(DateTime insidePeriod);
 
         /// <summary>
         /// Offsets within a weekly schedule are measured from the start of the week. For special
         /// events they are measured from midnight.
         /// </summary>
-        static StardDateFunction WeekStart = someTime => WeeklyScheduleHelper.StartOfWeek(someTime);
-        static StardDateFunction DayStart = someTime => someTime.Date;
+        static StartDateFunction WeekStart = someTime => WeeklyScheduleHelper.StartOfWeek(someTime);
+        static StartDateFunction DayStart = someTime => someTime.Date;
 
         public static SerializableForm WithSchedule(this SerializableForm.StaticExtensionAnchor _, ulong elementPersistentId, Schedule toBeSerialized)
         {
@@ -55,7 +55,7 @@ namespace selraRen.Model
         /// before the period is over records NaN, which means no value. For example, 08:00–12:00=1
         /// followed by 13:00–… gives (8h,1), (12h,NaN) and (13h,…).
         /// </summary>
-        static void SerializeEvents(List<ScheduleEvent> events, StardDateFunction periodStart, out uint[] changeTimes, out double[] values)
+        static void SerializeEvents(List<ScheduleEvent> events, StartDateFunction periodStart, out uint[] changeTimes, out double[] values)
         {
             var changeValues = new List<(TimeSpan, double)>(); //timeSpan since the period start / time-button value
 

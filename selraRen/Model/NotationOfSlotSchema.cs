@@ -74,7 +74,7 @@ namespace selraRen.Model
                     // Each datum has to be an object array of at least three entries. If it is
                     // not, the cast or the indexing throws, and the whole extraction fails instead
                     // of just skipping that entry.
-                    values.Add(TryParseValuable((object[])schemaDatum.data));
+                    values.Add(TryParseValue((object[])schemaDatum.data));
                 }
 
                 // A value that carries the Action facet becomes an action. Every other value
@@ -97,7 +97,7 @@ namespace selraRen.Model
         /// Positions are fixed: 0 is the name, 1 is the type and 2 is the attribute list. The "as"
         /// cast leaves type null when position 1 is not a Type, and it does not throw.
         /// </summary>
-        private static NeeValue TryParseValuable(object[] rawData)
+        private static NeeValue TryParseValue(object[] rawData)
         {
             return new NeeValue
             {

@@ -5,7 +5,7 @@ using Framework.Serialization;
 
 namespace selraRen.Model {
     public static class NotationOfTags {
-        public static SerializableForm WithTags(this SerializableForm.StaticExtensionAnchor @as,
+        public static SerializableForm WithTags(this SerializableForm.StaticExtensionAnchor _,
             ulong elementPersistentId, params Tag[] tags) {
             SerializableForm ValueForm(IValue toBeSerialized) => new SerializableForm(
                 Form.ValueMarker,
@@ -65,7 +65,7 @@ namespace selraRen.Model {
         /// Tag form data holds namespace, id and flags.
         /// </summary>
         private const int amountOfIdsFields = 3;
-        private const int amoutOfData = 1;
+        private const int amountOfData = 1;
 
         /// <summary>
         /// A malformed element makes the whole call fail, for example when the id is not a boxed
@@ -74,7 +74,7 @@ namespace selraRen.Model {
         public static bool ExtractTags(this SerializableForm serializableForm, out Tag[] extracted) {
             extracted = null;
             if (serializableForm == null || serializableForm.data == null ||
-                serializableForm.marker != Form.ElementMarker || serializableForm.data.Length != amoutOfData) {
+                serializableForm.marker != Form.ElementMarker || serializableForm.data.Length != amountOfData) {
                 return false;
             }
 

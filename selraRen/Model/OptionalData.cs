@@ -10,7 +10,7 @@ namespace selraRen.Model
         /// Returns every stored item that is a T, in insertion order; an empty array when none
         /// match.
         /// </summary>
-        public T[] All<T>() where T : class => optionals.Where(something => something is T).Select(something => something as T).ToArray();
+        public T[] All<T>() where T : class => optionals.Where(optional => optional is T).Select(optional => optional as T).ToArray();
 
 
         /// <summary>
@@ -19,7 +19,7 @@ namespace selraRen.Model
         /// </summary>
         public bool First<T>(out T found) where T : class
         {
-            found = optionals.FirstOrDefault(something => something is T) as T;
+            found = optionals.FirstOrDefault(optional => optional is T) as T;
             return found != null;
         }
 

@@ -52,7 +52,7 @@ namespace selraRen.Model
         /// </summary>
         public bool Enhance(object newClass)
         {
-            if (_enhancements.Any(smth => smth.GetType() == newClass.GetType()))
+            if (_enhancements.Any(enhancement => enhancement.GetType() == newClass.GetType()))
             {
                 return false;
             }
@@ -65,7 +65,7 @@ namespace selraRen.Model
         {
             // Matches by assignability, so asking for a base type or an interface returns the
             // first registered match.
-            return _enhancements.FirstOrDefault(smth => smth is T) as T;
+            return _enhancements.FirstOrDefault(enhancement => enhancement is T) as T;
         }
 
         #endregion
@@ -208,15 +208,15 @@ namespace selraRen.Model
 
         private static string HashToString(byte[] hash)
         {
-            string salted = "";
+            string hex = "";
             for (int i = 0; i < hash.Length; i++)
             {
                 // Two lowercase hex digits per byte, so a 32-byte SHA-256 digest gives 64
                 // characters.
-                salted += $"{hash[i]:x2}";
+                hex += $"{hash[i]:x2}";
             }
 
-            return salted;
+            return hex;
         }
         #endregion
     }

@@ -482,9 +482,9 @@ namespace selraRen.Model
 
             return GenericResponseValidation(request);
         }
-        public async Task<bool> RemoveTags(ulong elementPersistentId, params Tag[] toBeAdded)
+        public async Task<bool> RemoveTags(ulong elementPersistentId, params Tag[] toBeRemoved)
         {
-            SerializableForm query = NotationOfTags.WithTags(SerializableForm.Make, elementPersistentId, toBeAdded);
+            SerializableForm query = NotationOfTags.WithTags(SerializableForm.Make, elementPersistentId, toBeRemoved);
             Task<List<SerializableForm>> request = Remote.Untag(query);
 
             await request;

@@ -63,11 +63,11 @@ namespace selraRen.Model
             if (trend.TrendSeries.Any())
             {
                 var toPatch = CachedTrends[id];
-                var lastSeries = toPatch.TrendSeries.LastOrDefault()?.Samples.LastOrDefault();
+                var lastSample = toPatch.TrendSeries.LastOrDefault()?.Samples.LastOrDefault();
                 // If the cached trend ends with a time change or a status event, or has no series
                 // at all, the arrived series start fresh. Otherwise the first arrived series
                 // continues the last cached one.
-                if (lastSeries != null && (lastSeries.HasTimeChanged || lastSeries.HasBacnetStatus) ||
+                if (lastSample != null && (lastSample.HasTimeChanged || lastSample.HasBacnetStatus) ||
                     !toPatch.TrendSeries.Any())
                 {
                     AppendSeries(toPatch, trend.TrendSeries);

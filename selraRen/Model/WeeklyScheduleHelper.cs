@@ -33,12 +33,12 @@ namespace selraRen.Model {
             // Looks back one full week so an event that began last week and is still running is
             // found.
             return self.All(Now - WeeklySchedule.LengthOfWeek, Now)
-                .FirstOrDefault(another => another.start <= Now && another.end > Now);
+                .FirstOrDefault(someEvent => someEvent.start <= Now && someEvent.end > Now);
         }
 
         public static ScheduleEvent Next(this WeeklySchedule self) {
             return self.All(Now, Now + WeeklySchedule.LengthOfWeek)
-                .FirstOrDefault(another => another.start > Now);
+                .FirstOrDefault(someEvent => someEvent.start > Now);
         }
 
         /// <summary>
@@ -48,11 +48,11 @@ namespace selraRen.Model {
         public static ScheduleEvent[] All(this WeeklySchedule self, DateTime noEarlierThan, DateTime noLaterThan) {
             List<ScheduleEvent> thisWeek = new List<ScheduleEvent>();
 
-            var sunday = StartOfWeek(noEarlierThan);
-            var target = StartOfWeek(Events(self).Count > 0 ? Events(self)[0].start : Now);
+            var weekStart = StartOfWeek(noEarlierThan);
+            var storedWeekStart = StartOfWeek(Events(self).Count > 0 ? Events(self)[0].start : Now);
 
-            while (sunday < noLaterThan) {
-                var difference = sunday - target;
+            while (weekStart < noLaterThan) {
+                var difference = weekStart - storedWeekStart;
 
                 foreach (ScheduleEvent someEvent in Events(self)) {
                     var adjusted = someEvent.MovedBy(difference);
@@ -61,7 +61,7 @@ namespace selraRen.Model {
                     }
                 }
 
-                sunday += WeeklySchedule.LengthOfWeek;
+                weekStart += WeeklySchedule.LengthOfWeek;
             }
 
             return thisWeek.ToArray();
