@@ -635,10 +635,10 @@ namespace ScheduleLogic
 					WeekOfMonth.Any,
 					startMonthday,
 					startMonth,
-					(ushort)Wildcard16bit,
+					Wildcard16bit,
 					endMonthday,
 					endMonth,
-					(ushort)Wildcard16bit
+					Wildcard16bit
 				);
 		}
 
@@ -701,7 +701,7 @@ namespace ScheduleLogic
 		{
 			// Little-endian: the low byte is at offset, the high byte at offset+1, matching the
 			// order the constructor writes.
-			return (ushort)((ushort)(daysData[offset+1] << 8) + daysData[offset]);
+			return (ushort)((daysData[offset+1] << 8) + daysData[offset]);
 		}
 
 

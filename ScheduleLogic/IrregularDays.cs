@@ -30,7 +30,7 @@ namespace ScheduleLogic
 			context.ev = this;
 
 			// No values, or no relevant day ahead, means this schedule contributes nothing.
-			if (Values.IsEmpty || !((ISchedule)this).NearestRelevantDay(context.forMoment, out context.startOfNearestDay))
+			if (Values.IsEmpty || !NearestRelevantDay(context.forMoment, out context.startOfNearestDay))
 				return ScheduleValue.Empty;
 
 			TimeSpan todayGMT = context.forMoment.TimeOfDay;

@@ -17,13 +17,12 @@ namespace ScheduleLogic
 			var unsortedValues = (double[])values.Clone();
 			for (var i = 0; i < changeTimes.Length; ++i)
 				objects[i] = new uint[] { (uint)i, changeTimes[i] };
-			var array = objects;
-			MergeSort(array);
+			MergeSort(objects);
 			for (var i = 0; i < changeTimes.Length; ++i)
 			{
-				changeTimes[i] = array[i][1];
+				changeTimes[i] = objects[i][1];
 				// Reads from a clone, because values is being overwritten in the same loop.
-				values[i] = unsortedValues[array[i][0]];
+				values[i] = unsortedValues[objects[i][0]];
 			}
 		}
 

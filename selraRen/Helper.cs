@@ -14,7 +14,6 @@ namespace selraRen
 		internal static SerializableForm[] ToSerializableForms(this byte[] source)
 			=> source
 				?.Deserialize()
-				?.ToList()
 				?.ToArray()
 				?? new SerializableForm[0];
 
@@ -50,7 +49,7 @@ namespace selraRen
 		internal static bool IsTimeout(this System.Exception error)
 		{
 			var exceptionOfTheCall = error as WebException;
-			var response = (error as WebException)?.Response;
+			var response = exceptionOfTheCall?.Response;
 			var httpResponse = response as HttpWebResponse;
 			// A missing HTTP response is mapped to 501 so that it never matches RequestTimeout.
 			var errorCode = httpResponse == null ? 501 : (int)httpResponse.StatusCode;

@@ -141,9 +141,9 @@ namespace selraRen.Communication
 
       var endpoints = new string[fromData.Count];
 
-      var nodes = fromData.ToArray().ToArray();
+      var nodes = fromData.ToArray();
       for (int i = 0; i < fromData.Count; i++)
-        endpoints[i] = (nodes[i].data as object[])[0].ToString();
+        endpoints[i] = nodes[i].data[0].ToString();
 
       return endpoints;
     }

@@ -12,7 +12,7 @@ namespace selraRen.Model {
         public static DateTime[] ActiveDays(this DaysFromCalendar self, DateTime since, DateTime until) {
             List<DateTime> result = new List<DateTime>();
             while (since < until) {
-                if (((ISchedule) self).NearestRelevantDay(since, out DateTime date)) {
+                if (self.NearestRelevantDay(since, out DateTime date)) {
                     result.Add(date);
                 }
 

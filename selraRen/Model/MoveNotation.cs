@@ -16,9 +16,7 @@ namespace selraRen.Model {
                 parameterPosition++;
             }
 
-            SerializableForm rename = new SerializableForm(Form.MoveMarker, parameter);
-
-            return rename;
+            return new SerializableForm(Form.MoveMarker, parameter);
         }
     }
 }

@@ -12,8 +12,7 @@ namespace selraRen.Model
     {
         internal static SerializableForm Action(this Extension _, NeeAction toBeSerialized, Element target)
         {
-            var parameter = toBeSerialized.ValueForInvoke;
-            return new SerializableForm(DataMarker.Method, new object[] { target.Id, toBeSerialized.Name, parameter }, null);
+            return new SerializableForm(DataMarker.Method, new object[] { target.Id, toBeSerialized.Name, toBeSerialized.ValueForInvoke }, null);
         }
     }
 }

@@ -90,7 +90,7 @@ namespace selraRen.Model
             {
                 // Each entry must carry its own position as its index; entries out of order are
                 // dropped, and extension slot offsets then shift.
-                if (ParseExtensionInfo((object[])extensions[i].data, i, out ushort prototypeId))
+                if (ParseExtensionInfo(extensions[i].data, i, out ushort prototypeId))
                 {
                     toReturn.Add(prototypeId);
                 }

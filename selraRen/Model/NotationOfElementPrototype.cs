@@ -27,14 +27,12 @@ namespace selraRen.Model
 
         static WriteablePrototype TryParse(SerializableForm rawData, List<Library> knownLibraries)
         {
-            WriteablePrototype data = rawData.marker switch 
+            return rawData.marker switch 
                                       {
                                               DataMarker.ComponentSchema or DataMarker.ServiceSchema => TryParseElement(rawData, knownLibraries),
                                               DataMarker.ExtensionSchema => TryParseExtension(rawData, knownLibraries),
                                               _ => throw new ArgumentException($"Wrong marker for schema: {rawData.marker}")
                                       };
-
-            return data;
         }
 
         /// <summary>

@@ -17,7 +17,7 @@ namespace selraRen.Model
                 {
                     // The casts expect exactly ushort, byte, ushort, byte. Any other boxed type
                     // throws, and the whole link set then becomes empty.
-                    result[i] = TryParseLink((object[])links[i].data);
+                    result[i] = TryParseLink(links[i].data);
                 }
 
                 return true;

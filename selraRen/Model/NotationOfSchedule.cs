@@ -26,12 +26,12 @@ namespace selraRen.Model
             // Slots: 0 is the element id, 1 is the change times, 2 is the values and 3 is the
             // output type name that ExtractSchedule reads.
             var scheduleForm = new SerializableForm(DataMarker.Schedule, new object[4]);
-            ((object[])scheduleForm.data)[0] = elementPersistentId;
-            ((object[])scheduleForm.data)[3] = toBeSerialized.outputType == typeof(bool) ? "Bool" : "Double";
+            scheduleForm.data[0] = elementPersistentId;
+            scheduleForm.data[3] = toBeSerialized.outputType == typeof(bool) ? "Bool" : "Double";
             SerializeEvents(toBeSerialized.Weekly.Events(), WeekStart, out uint[] changeTimes, out double[] values);
 
-            ((object[])scheduleForm.data)[1] = changeTimes;
-            ((object[])scheduleForm.data)[2] = values;
+            scheduleForm.data[1] = changeTimes;
+            scheduleForm.data[2] = values;
 
             scheduleForm.elements = new SerializableCollection();
 
@@ -43,8 +43,7 @@ namespace selraRen.Model
             var valueRestrictions = toBeSerialized.ValueRestrictions;
             if (valueRestrictions != null)
             {
-                var restrictionsForm = SerializableForm.Make.WithChoice(valueRestrictions, 0);
-                scheduleForm.elements.Add(restrictionsForm);
+                scheduleForm.elements.Add(SerializableForm.Make.WithChoice(valueRestrictions, 0));
             }
 
             return scheduleForm;
@@ -165,7 +164,7 @@ namespace selraRen.Model
 
                 // Slot 3 holds the output type name. Only "Bool" and "Double" are accepted, and
                 // anything else fails the extraction.
-                switch ((string)((object[])dataForm.data)[3])
+                switch ((string)dataForm.data[3])
                 {
                     case "Bool":
                         valuesType = typeof(bool);
@@ -174,10 +173,10 @@ namespace selraRen.Model
                         valuesType = typeof(double);
                         break;
                     default:
-                        throw new ArgumentException(String.Format("Not supported output type for schedule: {0}", ((object[])dataForm.data)[3]));
+                        throw new ArgumentException(String.Format("Not supported output type for schedule: {0}", dataForm.data[3]));
                 }
 
-                var weeklyEvents = TranslateToWeeklyEvents(((object[])dataForm.data)[1], ((object[])dataForm.data)[2]);
+                var weeklyEvents = TranslateToWeeklyEvents(dataForm.data[1], dataForm.data[2]);
                 var specialEvents = ExtractSpecialEvents();
                 extracted = new Schedule(valuesType, weeklyEvents, specialEvents);
 
@@ -203,8 +202,8 @@ namespace selraRen.Model
 
             SerializeEvents(specialEvent.Events(), DayStart, out uint[] changeTimes, out double[] values);
 
-            ((object[])specialEventForm.data)[3] = changeTimes;
-            ((object[])specialEventForm.data)[4] = values;
+            specialEventForm.data[3] = changeTimes;
+            specialEventForm.data[4] = values;
             return specialEventForm;
         }
 
@@ -214,7 +213,7 @@ namespace selraRen.Model
         /// </summary>
         static bool TryParseToSpecialEvent(SerializableForm someData, out ISchedule found)
         {
-            if (someData == null || someData.data == null || !ScheduleData.ExtractIrregularSchedule((object[])someData.data, out var emptySpecialEvent))
+            if (someData == null || someData.data == null || !ScheduleData.ExtractIrregularSchedule(someData.data, out var emptySpecialEvent))
             {
                 found = null;
                 return false;
@@ -222,12 +221,11 @@ namespace selraRen.Model
 
             try
             {
-                var times = ((object[])someData.data)[3];
                 found = DailyScheduleHelper.Adjust(
                     emptySpecialEvent.Name,
                     emptySpecialEvent.Priority,
                     emptySpecialEvent,
-                    ParseEvents(times, ((object[])someData.data)[4], DateTime.Now.Date, new TimeSpan(24, 00, 00))
+                    ParseEvents(someData.data[3], someData.data[4], DateTime.Now.Date, new TimeSpan(24, 00, 00))
                 );
                 return true;
             }

@@ -74,7 +74,7 @@ namespace selraRen.Model
                     // Each datum has to be an object array of at least three entries. If it is
                     // not, the cast or the indexing throws, and the whole extraction fails instead
                     // of just skipping that entry.
-                    values.Add(TryParseValue((object[])schemaDatum.data));
+                    values.Add(TryParseValue(schemaDatum.data));
                 }
 
                 // A value that carries the Action facet becomes an action. Every other value

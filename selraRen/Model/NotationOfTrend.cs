@@ -111,16 +111,16 @@ namespace selraRen.Model
                 }
 
 
-                var firstSequenceNumber = Convert.ToInt64(((object[])dataForms[0].data)[1]); //should be always zero
+                var firstSequenceNumber = Convert.ToInt64(dataForms[0].data[1]); //should be always zero
                 // The timestamps are matched to samples by index, so this array needs at least as
                 // many entries as the data array.
-                var timestamps = ((IEnumerable)((object[])dataForms[1].data)[0]).Cast<object>().Select(Convert.ToInt64).ToArray();
-                var dataArray = ((IEnumerable)((object[])dataForms[1].data)[1]).Cast<object>().Select(DataStructure.ConvertFromObject).ToArray();
+                var timestamps = ((IEnumerable)dataForms[1].data[0]).Cast<object>().Select(Convert.ToInt64).ToArray();
+                var dataArray = ((IEnumerable)dataForms[1].data[1]).Cast<object>().Select(DataStructure.ConvertFromObject).ToArray();
 
                 var trendSeries = CreateTrendSeries(firstSequenceNumber, timestamps, dataArray, out var lastSequenceNumber);
                 return new Trend(trendSeries)
                 {
-                    Guid = ((object[])dataForms[0].data)[0].ToString(), //Client side guid
+                    Guid = dataForms[0].data[0].ToString(), //Client side guid
                     LastSequenceNumber = lastSequenceNumber //LastSequenceNumber can be determined by reading the timestamp array length, matching it with dataArray, and adding it to the firstSequenceNumber.
                 };
             }

@@ -121,10 +121,9 @@ namespace selraRen.Model
 
         public async Task<bool> Subscribe(SerializableForm serializableForm)
         {
-            Task<List<SerializableForm>> tsk = Remote.Subscribe(serializableForm);
             // Wrapping the awaited result in a completed task means a fault surfaces as an
             // exception from the await, not as a false return.
-            return GenericResponseValidation(Task.FromResult(await tsk));
+            return GenericResponseValidation(Task.FromResult(await Remote.Subscribe(serializableForm)));
         }
         #endregion
 

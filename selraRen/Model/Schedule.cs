@@ -30,8 +30,7 @@ namespace selraRen.Model {
             Weekly = WeeklyScheduleHelper.WithEvents(withWeeklyEvents);
             // A null special-events array becomes an empty list, so SpecialEvents is never null
             // after construction.
-            var special = withSpecialEvents?.ToList() ?? new List<ISchedule>();
-            SpecialEvents = special;
+            SpecialEvents = withSpecialEvents?.ToList() ?? new List<ISchedule>();
         }
 
         public double NumericDefault { get { return defaultValue; } set { defaultValue = value; } }
