@@ -6,7 +6,7 @@ namespace ScheduleLogic
 	public abstract class IrregularDays : 
 		ISchedule
 	{
-		public byte Priority { get; internal set; } = 16;
+		public byte Priority { get; internal set; } = ScheduleValue.DefaultPriority;
 
 
 		public string Name { get; internal set; }

@@ -69,7 +69,7 @@ namespace selraRen.Model {
         public static ISchedule Adjust(this ISchedule toBeAdjusted, string withName, ScheduleEvent[] withEvents)
             => Adjust(
                 withName,
-                16,
+                ScheduleValue.DefaultPriority,
                 toBeAdjusted,
                 withEvents);
 

@@ -127,7 +127,7 @@ namespace selraRen.Model {
         /// Monday first for display order.
         /// </summary>
         private static readonly Dictionary<DayOfWeek, string> daysOfWeek = new Dictionary<DayOfWeek, string>() {
-            { (DayOfWeek)255, "Any Weekday" },
+            { (DayOfWeek)ExceptionalDays.Wildcard, "Any Weekday" },
             { DayOfWeek.Monday, "Monday" },
             { DayOfWeek.Tuesday, "Tuesday" },
             { DayOfWeek.Wednesday, "Wednesday" },
