@@ -47,7 +47,7 @@ namespace PEUtilities
             }
             else
             {
-                var headerCRC = BitConverter.ToUInt32(fileContent, 8);
+                var headerCRC = BitConverter.ToUInt32(fileContent, MetadataConstants.HeaderCrc32Position);
                 var headerCRCCalc = CalculateHeaderCRC();
                 if (headerCRC != headerCRCCalc)
                 {
@@ -98,7 +98,7 @@ namespace PEUtilities
 
         private bool CheckAssemblyCRC()
         {
-            var headerAssemblyCRC = BitConverter.ToUInt32(fileContent, 12);
+            var headerAssemblyCRC = BitConverter.ToUInt32(fileContent, MetadataConstants.AssemblyCrc32Position);
             var headerAssemblyCRCCalc = CalculateAssemblyCRC();
             if (headerAssemblyCRC != headerAssemblyCRCCalc)
             {
@@ -316,13 +316,13 @@ namespace PEUtilities
         public Version GetAssemblyVersion()
         {
             // The version is four 16-bit parts starting at header offset 28.
-            return ParseVersion(28);
+            return ParseVersion(MetadataConstants.AssemblyVersionPosition);
         }
 
         public string GetAssemblyName()
         {
             // The name index sits at header offset 36.
-            var nameIndex = BitConverter.ToUInt16(fileContent, 0x24);
+            var nameIndex = BitConverter.ToUInt16(fileContent, MetadataConstants.AssemblyNameIndexPosition);
             return Constants.NanoStringsConstants.TryGetString(nameIndex) ?? ExtractString(nameIndex);
         }
 
@@ -339,7 +339,7 @@ namespace PEUtilities
             {
                 var assemblyNameIndex = BitConverter.ToUInt16(fileContent, pos);
                 var assemblyName = Constants.NanoStringsConstants.TryGetString(assemblyNameIndex) ?? ExtractString(assemblyNameIndex);
-                var assemblyVersion = ParseVersion(pos + 4);
+                var assemblyVersion = ParseVersion(pos + (int)MetadataTypesPositions.AssemblyRef.Version);
 
                 assemblyReferences.Add(new AssemblyReference(assemblyName, assemblyVersion));
                 pos += (int)MetadataConstants.NanoFrameworkStructureTableSize.AssemblyRef;
@@ -376,7 +376,7 @@ namespace PEUtilities
                 var nameIndex = BitConverter.ToUInt16(fileContent, typeRefPos);
                 var name = NanoStringsConstants.TryGetString(nameIndex) ?? ExtractString(nameIndex);
 
-                var namespaceIndex = BitConverter.ToUInt16(fileContent, typeRefPos + 2);
+                var namespaceIndex = BitConverter.ToUInt16(fileContent, typeRefPos + (int)MetadataTypesPositions.TypeRef.NameSpace);
                 var nameSpace = NanoStringsConstants.TryGetString(namespaceIndex) ?? ExtractString(namespaceIndex);
 
                 var token = BitConverter.ToUInt16(fileContent, typeRefPos + (int)MetadataTypesPositions.TypeRef.Token);
@@ -410,9 +410,9 @@ namespace PEUtilities
             List<TypeReference> typeReferences = GetTypeReferences();
 
             int fieldRefPos = startOfTables[(int)MetadataConstants.MetadataTables.FieldRef];
-            int endfieldRefTableStart = startOfTables[(int)MetadataConstants.MetadataTables.MethodRef];
+            int endFieldRefPos = startOfTables[(int)MetadataConstants.MetadataTables.MethodRef];
 
-            while (fieldRefPos < endfieldRefTableStart)
+            while (fieldRefPos < endFieldRefPos)
             {
                 var nameIndex = BitConverter.ToUInt16(fileContent, fieldRefPos);
                 var name = NanoStringsConstants.TryGetString(nameIndex) ?? ExtractString(nameIndex);
@@ -422,9 +422,9 @@ namespace PEUtilities
                 // throws.
                 string enclosingTypeName = typeReferences[enclosingTypeIndex].Name;
 
-                string fullMethodName = ParseName(name, enclosingTypeName);
+                string fullFieldName = ParseName(name, enclosingTypeName);
 
-                fieldReferences.Add(new FieldReference(fullMethodName));
+                fieldReferences.Add(new FieldReference(fullFieldName));
 
                 fieldRefPos += (int)MetadataConstants.NanoFrameworkStructureTableSize.FieldRef;
             }
