@@ -29,8 +29,7 @@ namespace SearchFilter
 
         internal void LoadDataSetFromJsonPath(string jsonPath)
         {
-            var jsonContent = File.ReadAllText(jsonPath);
-            LoadDataSetFromJson(jsonContent);
+            LoadDataSetFromJson(File.ReadAllText(jsonPath));
         }
 
         internal string SaveDataSetIntoJson()
@@ -53,8 +52,7 @@ namespace SearchFilter
 
         internal void LoadSettingsFromJsonPath(string jsonPath)
         {
-            var jsonContent = File.ReadAllText(jsonPath);
-            LoadSettingsFromJson(jsonContent);
+            LoadSettingsFromJson(File.ReadAllText(jsonPath));
         }
 
         internal string SaveSettingsIntoJson()
@@ -75,9 +73,7 @@ namespace SearchFilter
 
             using (StreamWriter writer = new StreamWriter(filePath))
             {
-                string dataSetJson = SaveDataSetIntoJson();
-
-                writer.Write(dataSetJson);
+                writer.Write(SaveDataSetIntoJson());
             }
         }
 
