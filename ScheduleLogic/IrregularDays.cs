@@ -34,9 +34,9 @@ namespace ScheduleLogic
 				return ScheduleValue.Empty;
 
 			TimeSpan todayGMT = context.forMoment.TimeOfDay;
-			double gmt2DayFactor;
+			double nextValue;
 
-			if (!Values.ValuesForTime(todayGMT, out context.actualValue, out context.time2next, out gmt2DayFactor))
+			if (!Values.ValuesForTime(todayGMT, out context.actualValue, out context.time2next, out nextValue))
 				return ScheduleValue.Empty;
 
 			// actual value determined. It's a value of the given day of context.forMoment.
@@ -48,15 +48,12 @@ namespace ScheduleLogic
 				// the time to the next event within today is dropped.
 				if (!HasRelevantDayStarted(ref context))
 				{
-					TimeSpan nextDayGMT;
-					double nextDayFactor;
-
 					Values.ValuesForTime
 					(
 						TimeSpan.Zero,
-						out gmt2DayFactor,
-						out nextDayGMT,
-						out nextDayFactor
+						out nextValue,
+						out _,
+						out _
 					);
 
 					context.time2next = TimeSpan.Zero;
@@ -76,7 +73,7 @@ namespace ScheduleLogic
 					(
 						context.actualValue,
 						timeOfNextEvent,
-						gmt2DayFactor
+						nextValue
 					);
 			}
 
@@ -102,26 +99,26 @@ namespace ScheduleLogic
 				// start.
 				DateTime nextEvent = context.startOfNearestDay + context.forMoment.TimeOfDay + context.time2next;
 
-				return new ScheduleValue(double.NaN, nextEvent, gmt2DayFactor);
+				return new ScheduleValue(double.NaN, nextEvent, nextValue);
 			}
 			// Event will take new value tomorrow.
 
 			if (!NearestRelevantDay(context.forMoment.Date + ScheduleValue.dayLength, out DateTime nearestNextRelevantDay))
 				return ScheduleValue.Empty;
 
-			double stepNext;
-			TimeSpan todayNextDayTime;
-			double stepCurrent;
-			Values.ValuesForTime(TimeSpan.Zero, out stepNext, out todayNextDayTime, out stepCurrent);
+			double valueAtDayStart;
+			TimeSpan firstChangeInDay;
+			double valueAfterFirstChange;
+			Values.ValuesForTime(TimeSpan.Zero, out valueAtDayStart, out firstChangeInDay, out valueAfterFirstChange);
 
 			// NaN marks "no value", so the value at midnight is preferred; otherwise the first
 			// value later in that day is used.
-			if (IsValue(stepNext))
-				return new ScheduleValue(double.NaN, nearestNextRelevantDay.Date, stepNext);
+			if (IsValue(valueAtDayStart))
+				return new ScheduleValue(double.NaN, nearestNextRelevantDay.Date, valueAtDayStart);
 			// There is known value which started at the begining of nearestNextRelevantDay date and time
 
-			if (IsValue(stepCurrent))
-				return new ScheduleValue(double.NaN, nearestNextRelevantDay.Date + todayNextDayTime, stepCurrent);
+			if (IsValue(valueAfterFirstChange))
+				return new ScheduleValue(double.NaN, nearestNextRelevantDay.Date + firstChangeInDay, valueAfterFirstChange);
 			// There is known value which started at some time of nearestNextRelevantDay date
 
 			return ScheduleValue.Empty;
@@ -195,19 +192,19 @@ namespace ScheduleLogic
 		{
 			double valueForTodayGMT;
 			TimeSpan todayGMT = afterMoment.TimeOfDay;
-			TimeSpan sinceNextEvent; double gmt2DayFactor;
+			TimeSpan toNextEvent;
 
 			Values.ValuesForTime
 			(
 				todayGMT,
 				out valueForTodayGMT,
-				out sinceNextEvent,
-				out gmt2DayFactor
+				out toNextEvent,
+				out _
 			);
 
 			// A finite time means the value changes again today, so it does not carry past the end
 			// of the day.
-			if (sinceNextEvent < TimeSpan.MaxValue)
+			if (toNextEvent < TimeSpan.MaxValue)
 			{
 				lengthOfValuePeriodAfterDayEnd = TimeSpan.Zero;
 				return false;
@@ -256,10 +253,8 @@ namespace ScheduleLogic
 			}
 
 			double valueForNextDayGMT;
-			TimeSpan nextDayGMT;
-			double gmt2DayFactor2;
 
-			Values.ValuesForTime(TimeSpan.Zero, out valueForNextDayGMT, out nextDayGMT, out gmt2DayFactor2);
+			Values.ValuesForTime(TimeSpan.Zero, out valueForNextDayGMT, out _, out _);
 
 			lengthOfValuePeriodAfterDayEnd = new TimeSpan(daysCounter, 0, 0, 0);
 			// The run extends the period only if the value at midnight equals today's current
