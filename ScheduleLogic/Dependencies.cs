@@ -15,7 +15,7 @@ namespace ScheduleLogic
 		{
 			LogError = logMechanism;
 			LocalTime = timeImplementation;
-			CalendarLocalizator = howToFindCalendar;
+			CalendarLocator = howToFindCalendar;
 		}
 
 		#region Provision of dependencies
@@ -39,26 +39,26 @@ namespace ScheduleLogic
 		/// When no calendar is found, the result is an empty day list rather than null.
 		/// </summary>
 		internal static ISchedule[] DaysForCalendar(ulong persistentId)
-			=> CalendarLocalizator(persistentId)?.Days() ?? new ISchedule[0];
+			=> CalendarLocator(persistentId)?.Days() ?? new ISchedule[0];
 
 		/// <summary>
 		/// Each query looks the calendar up again, so one decision may see several lookups.
 		/// </summary>
 		internal static bool IsCalendarActive(ulong persistentId)
 		{
-			var calendar = CalendarLocalizator(persistentId);
+			var calendar = CalendarLocator(persistentId);
 			return calendar != null && calendar.IsActiveNow();
 		}
 
 		internal static bool IsCalendarEnabled(ulong persistentId)
 		{
-			var calendar = CalendarLocalizator(persistentId);
+			var calendar = CalendarLocator(persistentId);
 			return calendar != null && calendar.IsEnabled();
 		}
 
 		internal static bool IsCalendarOverridden(ulong persistentId)
 		{
-			var calendar = CalendarLocalizator(persistentId);
+			var calendar = CalendarLocator(persistentId);
 			return calendar != null && calendar.IsOverridden();
 		}
 
@@ -66,7 +66,7 @@ namespace ScheduleLogic
 
 		internal static LocalTimeConverter LocalTime = null;
 
-		internal static FindCalendar CalendarLocalizator = null;
+		internal static FindCalendar CalendarLocator = null;
 
 		#endregion
 	}

@@ -228,14 +228,14 @@ namespace ScheduleLogic
 			if (ChosenWeekOfMonth == WeekOfMonth.Any || IsWeekOfMonthMatched(someTime.Date))
 				return TimeSpan.Zero;
 
-			DateTime startOfWeek = FirstDayOfChoosenWeekOfMonth(someTime);
+			DateTime startOfWeek = FirstDayOfChosenWeekOfMonth(someTime);
 
 			// If this month's chosen week has already begun, jump to the first day of the next
 			// month and take the chosen week there.
 			if (startOfWeek < someTime)
 			{
 				int restOfDays = DateTime.DaysInMonth(someTime.Year, someTime.Month) - someTime.Day;
-				startOfWeek = FirstDayOfChoosenWeekOfMonth(someTime + new TimeSpan(restOfDays + 1, 0, 0, 0));
+				startOfWeek = FirstDayOfChosenWeekOfMonth(someTime + new TimeSpan(restOfDays + 1, 0, 0, 0));
 			}
 
 			// Steps a week at a time. When no match is found, TimeSpan.MaxValue is returned, and
@@ -285,7 +285,7 @@ namespace ScheduleLogic
 		}
 
 
-		DateTime FirstDayOfChoosenWeekOfMonth(DateTime sometime)
+		DateTime FirstDayOfChosenWeekOfMonth(DateTime sometime)
 		{
 			int year = sometime.Year;
 			int month = sometime.Month;

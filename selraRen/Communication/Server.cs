@@ -57,7 +57,7 @@ namespace selraRen.Communication
 
       // A usable reply is OK and carries exactly one form; anything else leaves the details fields
       // as they were before the call.
-      if (IsConnectionSuccessfull(response))
+      if (IsConnectionSuccessful(response))
         response.content.ExtractConnectionParams(out details.nonce, out details.salt, out details.veltenoVersion);
 
       // Success is judged from the details fields, not from the response, so values already in
@@ -72,7 +72,7 @@ namespace selraRen.Communication
       return result;
     }
 
-    private bool IsConnectionSuccessfull(Response response)
+    private bool IsConnectionSuccessful(Response response)
     {
       return response != null && response.IsValid
         && response.content != null && response.content.Length == 1;
@@ -206,7 +206,7 @@ namespace selraRen.Communication
 
     internal async Task<List<SerializableForm>> Untag(params SerializableForm[] setsOfRemovedTags) => await Perform(Endpoint.Untag, setsOfRemovedTags);
 
-    internal async Task<List<SerializableForm>> Schedule(params SerializableForm[] shedulesForms) => await Perform(Endpoint.Schedule, shedulesForms);
+    internal async Task<List<SerializableForm>> Schedule(params SerializableForm[] schedulesForms) => await Perform(Endpoint.Schedule, schedulesForms);
 
     internal async Task<List<SerializableForm>> Labels(params SerializableForm[] labelsForm) => await Perform(Endpoint.Labels, labelsForm);
 

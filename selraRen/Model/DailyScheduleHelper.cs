@@ -73,7 +73,7 @@ namespace selraRen.Model {
                 toBeAdjusted,
                 withEvents);
 
-        #region Workaround for assamble reference
+        #region Workaround for assembly reference
 
         public static bool NearestMatchingDay(this ExceptionalDays relevance, DateTime noEarlierThan,
             out DateTime nearestRelevantDay) {

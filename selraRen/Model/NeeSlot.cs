@@ -17,7 +17,7 @@ namespace selraRen.Model
 
         public NeeSlot IngoingLink { get; internal set; }
 
-        public NeeSlot (NeeValue withDefiniton) => definition = withDefiniton;
+        public NeeSlot (NeeValue withDefinition) => definition = withDefinition;
 
         /// <summary>
         /// IngoingLink is not copied, so the copy starts without a link.

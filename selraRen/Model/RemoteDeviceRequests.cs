@@ -499,12 +499,12 @@ namespace selraRen.Model
             // The string id and the start sequence are sent as the form data, in that order.
             SerializableForm form = new SerializableForm(DataMarker.TrendData, new object[] { id, startSeq }, null);
             List<SerializableForm> response = await Remote.GetTrend(form);
-            Trend recievedTrend = response != null ? NotationOfTrend.ExtractTrend(response) : null;
+            Trend receivedTrend = response != null ? NotationOfTrend.ExtractTrend(response) : null;
             // A missing or unparsable response caches an empty trend instead of null, and the
             // method returns false.
-            Trend trendData = recievedTrend ?? Trend.EmptyTrend();
+            Trend trendData = receivedTrend ?? Trend.EmptyTrend();
             Cache.Trends.AddOrUpdate(id, trendData);
-            return recievedTrend != null;
+            return receivedTrend != null;
         }
 
         public async Task<bool> EraseAndFlushTrendData(string id, long upToTimestamp)
