@@ -220,7 +220,7 @@ namespace SearchFilter
                 entity => FlattenEntityIntoStrings(entity)
                     .Select(singleString =>
                         Levenshtein.Distance(caseInsensitive ? singleString.ToLower() : singleString, userInput))
-                    .Min(x => x));
+                    .Min());
         }
 
         internal static List<Entity> GetOrderedEntitiesBelowDistanceThreshold(
@@ -375,7 +375,7 @@ namespace SearchFilter
 
         internal List<Entity> EntitySuggestions(string userInput)
         {
-            List<Entity> returnList = new List<Entity>();
+            List<Entity> returnList;
             // 1) it's logically useless to give results if there is no input
             if (string.IsNullOrEmpty(userInput))
                 returnList = dataSet.entities;
