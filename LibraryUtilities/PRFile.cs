@@ -19,25 +19,25 @@ namespace LibraryUtilities
 
         public PRFile(string filePath)
         {
-            using FileStream readResource = new(filePath, FileMode.Open, FileAccess.Read);
-            using BinaryReader binaryReadResource = new(readResource, Encoding.UTF8, false);
+            using FileStream resourceStream = new(filePath, FileMode.Open, FileAccess.Read);
+            using BinaryReader reader = new(resourceStream, Encoding.UTF8, false);
             // On a bad marker or checksum the object keeps only IsValid false; Name and Version
             // stay unset and ResourceFiles stays empty.
-            IsValid = CheckIsValid(binaryReadResource);
+            IsValid = CheckIsValid(reader);
             if (!IsValid) return;
 
-            Version = ReadVersion(binaryReadResource);
-            binaryReadResource.BaseStream.Seek(PRConstants.HeaderLengthPosition, SeekOrigin.Begin);
+            Version = ReadVersion(reader);
+            reader.BaseStream.Seek(PRConstants.HeaderLengthPosition, SeekOrigin.Begin);
             // The header length read here later bounds the resource table, which runs from the end
             // of the name up to this offset.
-            uint headerLen = binaryReadResource.ReadUInt32();
+            uint headerLen = reader.ReadUInt32();
 
-            binaryReadResource.BaseStream.Seek(PRConstants.HeaderNamePosition, SeekOrigin.Begin);
+            reader.BaseStream.Seek(PRConstants.HeaderNamePosition, SeekOrigin.Begin);
             // The name is read with the UTF-8 reader up to a zero character, which leaves the
             // stream at the start of the resource table.
-            Name = ReadString(binaryReadResource);
+            Name = ReadString(reader);
 
-            ReadResourceTable(binaryReadResource, headerLen);
+            ReadResourceTable(reader, headerLen);
         }
 
         private static bool CheckIsValid(BinaryReader reader)
