@@ -246,16 +246,16 @@ namespace selraRen.Model
 
         private static List<Element> FindChildren(WriteableElement toBeProcessed, List<Element> all)
         {
-            List<Element> component = new List<Element>();
+            List<Element> children = new List<Element>();
             foreach (Element activeElement in all)
             {
                 if (activeElement.data.parentId == toBeProcessed.id)
                 {
-                    component.Add(activeElement);
+                    children.Add(activeElement);
                 }
             }
 
-            return component;
+            return children;
         }
         #endregion
 

@@ -81,7 +81,7 @@ namespace selraRen.Model {
 
         private static bool ContainsNumber(string fromString, out int extractedNumber) {
             // All digits are joined, so any digits in an identifier form one number.
-            string justNumbers = new string(Enumerable.ToArray(Enumerable.Where(fromString, Char.IsDigit)));
+            string justNumbers = new string(fromString.Where(Char.IsDigit).ToArray());
             if (string.IsNullOrEmpty(justNumbers)) {
                 extractedNumber = 0;
                 return false;
