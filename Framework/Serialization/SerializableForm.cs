@@ -1,6 +1,3 @@
-using System.IO;
-using Framework.Serialization.Internal;
-
 namespace Framework.Serialization {
 /// <summary>
 /// One block of the protocol: its marker, its data values and its child forms; data and elements
@@ -29,10 +26,6 @@ public class SerializableForm {
 	}
 
 	/// <summary> The bytes of this form, which read back as a collection of this one form. </summary>
-	public byte[] Serialize() {
-		var stream = new MemoryStream();
-		ValueCoder.WriteForm(new BinaryWriter(stream), this);
-		return stream.ToArray();
-	}
+	public byte[] Serialize() => new SerializableCollection(this).Serialize();
 }
 }

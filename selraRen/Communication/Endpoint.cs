@@ -101,7 +101,7 @@ namespace selraRen.Communication
       //добавя се DataMarker.EXCEPTION винаги в списъка за избор - стойността в datamarker.exception трябва да се обработи като грешка, независимо от очаквания тип!!!
       if (acceptedResponseData != null && acceptedResponseData.Length > 0)
       {
-        // Exception is always appended, so error forms survive filtering whatever the endpoint
+        // ErrorData is always appended, so error forms survive filtering whatever the endpoint
         // expects. With no accepted types the filter stays null and nothing is filtered.
         var responseFilterList = new List<DataMarker>(acceptedResponseData);
         responseFilterList.Add(DataMarker.ErrorData);

@@ -112,7 +112,7 @@ namespace selraRen.Model
 
 
         /// <summary>
-        /// A null list, or one with no ServerIdentification form, gives the empty array.
+        /// A null list, or one with no GuidData form, gives the empty array.
         /// </summary>
         static object[] VeltenoData(this List<SerializableForm> fromSerializedData) => ((fromSerializedData?.Where(serialized => serialized.marker == DataMarker.GuidData))?.FirstOrDefault())?.data ?? new object[0];
     }

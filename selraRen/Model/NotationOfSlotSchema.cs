@@ -64,7 +64,7 @@ namespace selraRen.Model
         {
             try
             {
-                // Only entries marked as prototype are read. Every other marker in the collection
+                // Only entries marked as SlotSchema are read. Every other marker in the collection
                 // is skipped.
                 var schemaData = rawData.Filter(DataMarker.SlotSchema).ToArray();
                 var values = new List<NeeValue>();

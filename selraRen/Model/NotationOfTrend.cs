@@ -98,7 +98,7 @@ namespace selraRen.Model
         }
 
         /// <summary>
-        /// Expects form 0 to be a trendLog holding guid and first sequence number, and form 1 to
+        /// Expects form 0 to be TrendData holding guid and first sequence number, and form 1 to
         /// hold the timestamp and sample arrays. Any failure is logged and null is returned.
         /// </summary>
         public static Trend ExtractTrend(this List<SerializableForm> dataForms)

@@ -37,7 +37,7 @@ namespace selraRen.Model
 
         private List<SerializableForm> ExtractElementsForms(List<SerializableForm> treeData)
         {
-            // Only the first form is considered; when it is not a BeginElements marker, or there is
+            // Only the first form is considered; when it is not a TreeData marker, or there is
             // no form, the result is empty and ReadApplication reports failure.
             return treeData?.FirstOrDefault()?.marker != DataMarker.TreeData ? new List<SerializableForm>() : Helper.ToList(treeData.FirstOrDefault().elements);
         }

@@ -62,27 +62,19 @@ namespace DeviceStandIn
             return new SerializableForm[0];
         }
 
-        /// <summary>DynamicChoice (id, id, unknown name, values, names, persistent id); the device puts the slot byte at index 0.</summary>
+        /// <summary>DynamicChoice (slot byte, id, unknown name, values, names, persistent id).</summary>
         private IEnumerable<SerializableForm> Labels(SerializableForm[] parameters)
         {
             var labels = parameters[0];
-            labels.data[0] = (byte)0;
             ByPersistentId(labels.data[5]).labels = labels;
             return new SerializableForm[0];
         }
 
-        /// <summary>
-        /// Schedule (persistent id, change times, values, output type) with its special events and
-        /// value labels; the device fills the output type from its element's output slot.
-        /// </summary>
+        /// <summary>Schedule (persistent id, change times, values, output type) with its special events and value labels.</summary>
         private IEnumerable<SerializableForm> Schedule(SerializableForm[] parameters)
         {
             var schedule = parameters[0];
-            var element = ByPersistentId(schedule.data[0]);
-            schedule.data[3] = state.Slots(element)[0].type == "Boolean" ? "Bool" : "Double";
-            foreach (var labels in schedule.elements.Where(form => form.marker == DataMarker.DynamicChoice))
-                labels.data[0] = (byte)0;
-            element.schedule = schedule;
+            ByPersistentId(schedule.data[0]).schedule = schedule;
             return new SerializableForm[0];
         }
 
